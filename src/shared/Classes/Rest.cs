@@ -1,0 +1,13 @@
+namespace Velrevel.shared.Classes
+{
+    public class Rest
+    {
+        public PharmacyGoods PharmacyGood { get; set; }
+        public Price Price { get; set; }
+        /// <summary>
+        /// Defaults to a Price rather than null, so reads need no null check.
+        /// </summary>
+        public Price ReservePrice { get; set; } = new Price("-1");
+        public int ReserveQuantity { get; set; }
+    }
+}
