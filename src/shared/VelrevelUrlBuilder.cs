@@ -4,7 +4,7 @@ using Velrevel.shared.Classes;
 
 namespace Velrevel.shared {
 	public static class VelrevelUrlBuilder {
-		private const string Domen = "https://app.velrevel.ua/api/mobileapp/v2/";
+		private static readonly string Domen = (System.Environment.GetEnvironmentVariable("VELREVEL_API_URL")?.TrimEnd('/') ?? "https://app.velrevel.ua") + "/api/mobileapp/v2/";
 
 		public static string TypeAheadOld(int requestId, string q) {
 			string url = Domen + "gettypeahead/?request_id=" + requestId;
@@ -42,6 +42,7 @@ namespace Velrevel.shared {
 				"area_id=" + WebUtility.UrlEncode(areaId) + "&" +
 				"sdt=" + WebUtility.UrlEncode(sdt);
 		}
+		public static class SearchType { public const int SearchTypeGoods = 0, SearchTypeMedicalName = 1; }
 		public struct ReserveHistoryType {
 			public static string Actual => "actual";
 			public static string History => "history";
@@ -273,6 +274,10 @@ namespace Velrevel.shared {
 			return Domen +
 				"reservehistory/?" +
 				"&check=" + 1;
+		}
+
+		public static string Reserve() {
+			return Domen + "reserve/";
 		}
 
 		public static string ServerTime() {

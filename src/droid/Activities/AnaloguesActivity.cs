@@ -5,7 +5,7 @@ using Android.OS;
 using Velrevel.droid.Classes;
 using Velrevel.droid.Fragments;
 using Velrevel.shared;
-using Velrevel.shared.Enums;
+using static Velrevel.shared.Enums;
 
 namespace Velrevel.droid.Activities
 {

@@ -11,7 +11,7 @@ using Android.Content;
 using Velrevel.shared;
 using Velrevel.droid.Classes;
 using Android.Support.V7.App;
-using Velrevel.shared.Enums;
+using static Velrevel.shared.Enums;
 
 namespace Velrevel.droid.Activities
 {

@@ -8,7 +8,7 @@ using Velrevel.droid.Classes;
 using Velrevel.droid.Classes.Adapters;
 using Velrevel.shared;
 using Velrevel.shared.Classes;
-using Velrevel.shared.Enums;
+using static Velrevel.shared.Enums;
 
 namespace Velrevel.droid.Activities
 {

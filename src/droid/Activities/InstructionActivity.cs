@@ -9,7 +9,7 @@ using Android.Widget;
 using Velrevel.droid.Classes;
 using Velrevel.droid.Fragments;
 using Velrevel.shared;
-using Velrevel.shared.Enums;
+using static Velrevel.shared.Enums;
 
 namespace Velrevel.droid.Activities
 {

@@ -413,7 +413,7 @@ namespace Velrevel.droid.Activities
                                 VelrevelUrlBuilder.RemindPass(email), null);
                             // The parsed value is not used; parsing is left in so that a server
                             // error can be raised as a TException and shown in the dialog.
-                            var remindException = JsonTo.JsonToError(remindExceptionJson);
+                            JsonTo.JsonToError(remindExceptionJson);
                             remindPasswordDialog.Dismiss();
                             _mainLayout.SimpleSnackbar(Resource.String.spam_folder_hint);
                             GAService.GetGASInstance().TrackAppEvent(GAEventCategory.RemindPassword, " ");

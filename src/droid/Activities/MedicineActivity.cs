@@ -14,7 +14,7 @@ using Android.Content.PM;
 using Velrevel.shared;
 using Velrevel.droid.Classes;
 using Velrevel.shared.Classes;
-using Velrevel.shared.Enums;
+using static Velrevel.shared.Enums;
 
 namespace Velrevel.droid.Activities
 {
@@ -107,7 +107,7 @@ namespace Velrevel.droid.Activities
         {
             GAService.GetGASInstance().TrackAppEvent(GAEventCategory.InstructionButtonClick, " ");
             // Offline, instructions come from the saved copy rather than the server.
-            ScreenType screenType = _isOnline ? ScreenType.Instructions : ScreenType.InstructionsOnCart;
+            ScreenType screenType = _isOnline ? ScreenType.Instruction : ScreenType.SimpleInstruction;
             // When every dosage shares one instruction group a single screen covers them all, so
             // the dosage picker is skipped; an empty list does nothing.
             if (_dosages.Count > 1)

@@ -16,12 +16,12 @@ namespace Velrevel.droid.Classes
 	public static class AndroidUrlBuilder
 	{
 		/// <summary>
-		/// Sends a GET with the app's signing-certificate fingerprint and the user's language as
+		/// Sends a GET, or a POST of the body when one is given, with the app's signing-certificate fingerprint and the user's language as
 		/// headers, then parses the body as JSON. Timeouts and other WebExceptions reach the
 		/// caller. Any other failure is reported to GAService and returns an empty-string JsonValue
 		/// instead of throwing.
 		/// </summary>
-		public static async Task<JsonValue> FetchWebRequestAsync(Context context, string url, string userId = null)
+		public static async Task<JsonValue> FetchWebRequestAsync(Context context, string url, string userId = null, string body = null)
 		{
 			var httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(url));
 			httpWebRequest.ContentType = "application/json";
@@ -31,6 +31,12 @@ namespace Velrevel.droid.Classes
 			httpWebRequest.Headers.Add("UserLanguage", context.GetLanguage());
 			if (userId != null)
 				httpWebRequest.Headers.Add("UserId", userId);
+			if (body != null)
+			{
+				httpWebRequest.Method = "POST";
+				using (var writer = new StreamWriter(await httpWebRequest.GetRequestStreamAsync()))
+					await writer.WriteAsync(body);
+			}
 
 			try
 			{

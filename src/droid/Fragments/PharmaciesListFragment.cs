@@ -15,7 +15,7 @@ using Velrevel.droid.Classes.Adapters;
 using Velrevel.droid.Classes.Views;
 using Velrevel.shared;
 using Velrevel.shared.Classes;
-using Velrevel.shared.Enums;
+using static Velrevel.shared.Enums;
 using EventArgs = System.EventArgs;
 
 namespace Velrevel.droid.Fragments

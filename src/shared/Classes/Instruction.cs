@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using Android.Content;
 using Newtonsoft.Json;
+using Velrevel.droid;
 using Velrevel.shared.Responses;
 
 namespace Velrevel.shared.Classes

@@ -11,7 +11,7 @@ using Velrevel.droid.Classes.Helpers;
 using Velrevel.droid.Classes.ViewHolders;
 using Velrevel.shared;
 using Velrevel.shared.Classes;
-using Velrevel.shared.Enums;
+using static Velrevel.shared.Enums;
 
 namespace Velrevel.droid.Classes.Adapters
 {
@@ -23,6 +23,7 @@ namespace Velrevel.droid.Classes.Adapters
     public class CurrentPharmaciesAndRestsRecyclerAdapter : PharmaciesAndRestsRecyclerAdapter
     {
         public const int NearbyTownsHeaderRowsCount = 1;
+        private const int PharmaciesAndRestsHeaderRowsCount = HeaderRowsCount;
 
         private readonly string
             _userAddress;

@@ -21,7 +21,7 @@ namespace Velrevel.droid.Classes.Adapters
         public bool ShowsNoInternetView { get; private set; }
 
         private List<MainObject> _mainObjects = new List<MainObject>();
-        private MainObject _noInternetObject = new MainObject(MainObjectType.NoInternetView);
+        private MainObject _noInternetObject = new MainObject(MainObjectType.NoInternetView, null);
 
         /// <summary>
         /// Per-section counts are kept separately from _mainObjects so removal can tell when the

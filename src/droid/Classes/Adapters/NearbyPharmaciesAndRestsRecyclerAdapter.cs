@@ -7,7 +7,7 @@ using Android.Widget;
 using Velrevel.droid.Classes.ViewHolders;
 using Velrevel.shared;
 using Velrevel.shared.Classes;
-using Velrevel.shared.Enums;
+using static Velrevel.shared.Enums;
 
 namespace Velrevel.droid.Classes.Adapters
 {

@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Velrevel.shared;
 using Velrevel.shared.Classes;
-using Velrevel.shared.Enums;
+using static Velrevel.shared.Enums;
 using static Android.Support.V7.Widget.RecyclerView;
 
 namespace Velrevel.droid.Classes.Adapters
