@@ -4,7 +4,7 @@ using Velrevel.shared.Classes;
 
 namespace Velrevel.shared {
 	public static class VelrevelUrlBuilder {
-		private static readonly string Domen = (System.Environment.GetEnvironmentVariable("VELREVEL_API_URL")?.TrimEnd('/') ?? "https://app.velrevel.ua") + "/api/mobileapp/v2/";
+		private static string Domen => (System.Environment.GetEnvironmentVariable("VELREVEL_API_URL")?.TrimEnd('/') ?? "https://app.velrevel.ua") + "/api/mobileapp/v2/";
 
 		public static string TypeAheadOld(int requestId, string q) {
 			string url = Domen + "gettypeahead/?request_id=" + requestId;
