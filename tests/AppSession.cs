@@ -51,6 +51,16 @@ namespace Velrevel.Tests
             return Screen;
         }
 
+        /// <summary>Runs the commands, then waits (up to 10 s) until the screen shows the text, as a user waits
+        /// for a list that comes after a pause, e.g. the type-ahead's.</summary>
+        public string RunUntil(string text, params string[] commands)
+        {
+            Run(commands);
+            for (int i = 0; i < 50 && !Screen.Contains(text); i++)
+                Run("wait 200");
+            return Screen;
+        }
+
         private static bool Listening(int port)
         {
             try

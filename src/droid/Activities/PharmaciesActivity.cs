@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 
@@ -53,7 +54,7 @@ namespace Velrevel.droid.Activities
             // finds its children's container by that id in the whole window, so this layout has none.
             SetContentView(Resource.Layout.Pharmacies);
             GAService.GetGASInstance().TrackAppPage("Pharmacies");
-            SetUpToolbar(Resource.String.pharmacies);
+            SetUpToolbar(_medicineHeader);
             _progressBar = FindViewById<RelativeLayout>(Resource.Id.progressBar);
             if (!(GooglePlayServicesAreInstalled = TExtensions.AreGooglePlayServicesInstalled(this)))
             {
@@ -80,7 +81,8 @@ namespace Velrevel.droid.Activities
 
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
-            if (item.ItemId == Resource.Id.Settings)
+            // The profile is opened for result too, so that its settings' result reaches this screen.
+            if (item.ItemId == Resource.Id.Settings || item.ItemId == Resource.Id.profileBut)
             {
                 StartActivityForResult(new Intent(this, typeof(UserProfileActivity)), 1);
                 return true;
@@ -209,9 +211,11 @@ namespace Velrevel.droid.Activities
             try
             {
                 var region = PharmaciesFragment.Region;
-                // No pharmacies are kept on the device, so the whole area is asked for each time.
-                var jsonPharmacies = await AndroidUrlBuilder.FetchWebRequestAsync(this, VelrevelUrlBuilder.Pharmacies(region.AreaId, string.Empty));
-                PharmaciesFragment.LocallySavePharmacies(JsonTo.JsonToPharmaciesList(jsonPharmacies, region.AreaId));
+                // No pharmacies are kept on the device, so the whole area is asked for each time;
+                // with no region yet, all of them, so that the list offers towns to choose from.
+                PharmaciesFragment.LocallySavePharmacies(string.IsNullOrEmpty(region.AreaId)
+                    ? JsonTo.JsonToPharmaciesByAreaDictionary(await AndroidUrlBuilder.FetchWebRequestAsync(this, VelrevelUrlBuilder.Pharmacies())).Values.SelectMany(p => p).ToList()
+                    : JsonTo.JsonToPharmaciesList(await AndroidUrlBuilder.FetchWebRequestAsync(this, VelrevelUrlBuilder.Pharmacies(region.AreaId, string.Empty)), region.AreaId));
 
                 var jsonRests = await AndroidUrlBuilder.FetchWebRequestAsync(this, BuildUrl());
                 PharmaciesFragment.ParseAndDisplay(_medicineHeader, _dosageTitle, _dosages.Count, region, region.TownName, region.PreciseAddress, jsonRests, ChooseDosageDialog);

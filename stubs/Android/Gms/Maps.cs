@@ -35,7 +35,7 @@ namespace Android.Gms.Maps
         }
     }
 
-    // The map's view: prints the zoom and the markers inside the visible region.
+    // The map's view: prints the zoom, the map type unless normal, and the markers inside the visible region.
     internal class MapView : View
     {
         readonly GoogleMap _map;
@@ -48,7 +48,7 @@ namespace Android.Gms.Maps
             {
                 return;
             }
-            sb.Append(' ', depth * 2).AppendLine(FormattableString.Invariant($"map: zoom {_map.CameraPosition.Zoom:0.##}"));
+            sb.Append(' ', depth * 2).AppendLine(FormattableString.Invariant($"map: zoom {_map.CameraPosition.Zoom:0.##}{(_map.MapType > GoogleMap.MapTypeNormal ? " " + new[] { "satellite", "terrain", "hybrid" }[_map.MapType - 2] : "")}"));
             int n = 0;
             foreach (var m in _map.VisibleMarkers())
             {

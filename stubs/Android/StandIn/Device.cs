@@ -25,6 +25,8 @@ namespace StandIn
         static readonly System.Diagnostics.Stopwatch _clock = System.Diagnostics.Stopwatch.StartNew();
         static long _lastActive;
         static int _running;
+        static int _requests; // the app's HTTP requests on their way, from System.Net.Http's diagnostic events
+        static IDisposable _http;
         static readonly List<Activity> _stack = new List<Activity>();
         static readonly List<string> _notes = new List<string>();
         internal static readonly List<Dialog> Dialogs = new List<Dialog>();
@@ -40,6 +42,7 @@ namespace StandIn
         public static void Start(Assembly app)
         {
             App = app;
+            _http ??= System.Diagnostics.DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
             DataDir = Environment.GetEnvironmentVariable("ANDROID_DATA");
             if (string.IsNullOrEmpty(DataDir))
                 DataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".velrevel-device");
@@ -157,8 +160,32 @@ namespace StandIn
         {
             var end = _clock.ElapsedMilliseconds + maxMs;
             while (_clock.ElapsedMilliseconds < end
-                && (_queue.Count > 0 || _running > 0 || _clock.ElapsedMilliseconds - _lastActive < 500))
+                && (_queue.Count > 0 || _running > 0 || _requests > 0 || _clock.ElapsedMilliseconds - _lastActive < 500))
                 Thread.Sleep(20);
+        }
+
+        // Counts requests from start to reply, so a command waits for the replies as a user waits for the screen.
+        class HttpWatch : IObserver<System.Diagnostics.DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+        {
+            public void OnNext(System.Diagnostics.DiagnosticListener l)
+            {
+                if (l.Name == "HttpHandlerDiagnosticListener")
+                    l.Subscribe(this);
+            }
+
+            public void OnNext(KeyValuePair<string, object> e)
+            {
+                if (e.Key == "System.Net.Http.HttpRequestOut.Start")
+                    Interlocked.Increment(ref _requests);
+                else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
+                {
+                    Interlocked.Decrement(ref _requests);
+                    _lastActive = _clock.ElapsedMilliseconds;
+                }
+            }
+
+            public void OnCompleted() { }
+            public void OnError(Exception e) { }
         }
 
         public static void Note(string line)
@@ -257,7 +284,7 @@ namespace StandIn
             {
                 case "click":
                     var view = Find(w[1]);
-                    return () => view.PerformClick();
+                    return () => Tap(view);
                 case "type":
                     var field = (TextView)Find(w[1]);
                     return () => field.Text = rest;
@@ -267,7 +294,7 @@ namespace StandIn
                 case "row":
                     var row = ((RecyclerView)Find(w[1])).RowView(int.Parse(w[2]));
                     var target = w.Length > 3 ? FindIn(row, Id(w[3])) ?? throw new ArgumentException("no view " + w[3] + " in row " + w[2]) : row;
-                    return () => target.PerformClick();
+                    return () => Tap(target);
                 case "menu":
                     var item = activity.MenuItem(w[1] == "home" ? Android.Resource.Id.Home : Id(w[1]));
                     return () => activity.OnOptionsItemSelected(item);
@@ -292,6 +319,13 @@ namespace StandIn
                     return null;
             }
             throw new ArgumentException("unknown command " + w[0]);
+        }
+
+        // A tap reaches the nearest view that takes clicks, as Android passes a touch on to a clickable parent.
+        static void Tap(View v)
+        {
+            while (v != null && !v.PerformClick())
+                v = v.Parent;
         }
 
         static int Id(string name) => ResourceTable.IdOf("id", name) is int id && id != 0 ? id : throw new ArgumentException("no id " + name);
