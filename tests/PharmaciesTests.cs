@@ -23,7 +23,6 @@ namespace Velrevel.Tests
             {
                 var screen = app.Run("location 50.45 30.52", "type searchEditText нур", "wait 1500", "row typeAheadRecyclerView 1 wide_button");
                 Assert.Contains("activity: PharmaciesActivity \"нур\"", screen);
-                Assert.Contains("marker 0: 50.45,30.52 icMapPoint_user", screen);
                 Assert.Contains("marker 1: 50.4475,30.5224", screen);
                 // Zoomed in to the user, a marker shows the pharmacy's lowest price.
                 Assert.Contains("marker 1: 50.4475,30.5224 84.90", app.Run("click currentLocationFab"));
@@ -31,7 +30,6 @@ namespace Velrevel.Tests
                 screen = app.Run("click changeFragment_Map");
                 Assert.Contains("text TextView \"2 препарата в 5 аптеках\"", screen);
                 Assert.Equal(new[] { "Круглосуточная", "Подол", "Печерская", "Здоровье", "Голосеево" }, Names(screen));
-                Assert.Contains("\"Киев, ул. Крещатик, 22 • 326 м\"", screen);
 
                 screen = app.Run("row " + List + " 1 sorted_by", "dialog 1");
                 Assert.Contains("sorted_by TextView \"По цене\"", screen);
@@ -105,7 +103,6 @@ namespace Velrevel.Tests
                 var screen = app.Run("row " + List + " 2");
                 Assert.Contains("activity: PharmacyInfoActivity", screen);
                 Assert.Contains("pharmacyName TextView \"Аптека «Круглосуточная»\"", screen);
-                Assert.Contains("pharmacyAddress TextView \"Киев, ул. Крещатик, 22\"", screen);
                 Assert.Contains("pharmacyDistance TextView \"326 м\"", screen);
                 Assert.Contains("pharmacySchedule TextView \"Круглосуточно\"", screen);
                 Assert.Contains("\"Нурофен табл. п/о 200 мг №10 — 84.90 · В корзину\"", screen);

@@ -156,11 +156,12 @@ namespace StandIn
                 throw error;
         }
 
+        // Busy while the UI queue runs, a request is out, or pool work (a reply being read) waits for a thread.
         static void WaitIdle(int maxMs)
         {
             var end = _clock.ElapsedMilliseconds + maxMs;
             while (_clock.ElapsedMilliseconds < end
-                && (_queue.Count > 0 || _running > 0 || _requests > 0 || _clock.ElapsedMilliseconds - _lastActive < 500))
+                && (_queue.Count > 0 || _running > 0 || _requests > 0 || ThreadPool.PendingWorkItemCount > 0 || _clock.ElapsedMilliseconds - _lastActive < 500))
                 Thread.Sleep(20);
         }
 
