@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
@@ -32,6 +34,7 @@ namespace Velrevel.Tests
             new Thread(() => server.Invoke(null, new object[] { new[] { port.ToString() } })) { IsBackground = true }.Start();
             for (int i = 0; i < 100 && !Listening(port); i++)
                 Thread.Sleep(50);
+            Thread.Sleep(200);
 
             Environment.SetEnvironmentVariable("VELREVEL_API_URL", "http://127.0.0.1:" + port);
             Environment.SetEnvironmentVariable("ANDROID_DATA", _dataDir);
@@ -61,17 +64,11 @@ namespace Velrevel.Tests
             return Screen;
         }
 
+        // Looks for the listening socket rather than connecting to it: a connection that reaches HttpListener while
+        // it is still starting crashes it.
         private static bool Listening(int port)
         {
-            try
-            {
-                using (new TcpClient("127.0.0.1", port))
-                    return true;
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
+            return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(endPoint => endPoint.Port == port);
         }
 
         public void Dispose()
