@@ -53,15 +53,6 @@ namespace Velrevel.droid.Activities
             _emptyText.Visibility = _cart.ReservesCount == 0 ? ViewStates.Visible : ViewStates.Gone;
         }
 
-        private void SaveCart()
-        {
-            var editor = Application.Context.GetSharedPreferences("restoreState", FileCreationMode.Private).Edit();
-            editor.PutString("cart", JsonConvert.SerializeObject(_cart));
-            editor.PutBoolean("productsCountChanged", true);
-            editor.Apply();
-            UpdateCartProductsCount();
-        }
-
         private void ChangeQuantity(Reserve reserve, PurchasesRecyclerAdapter adapter, int position, int change)
         {
             // The adapter position is one past the product index, as row 0 is the pharmacy.
@@ -70,7 +61,7 @@ namespace Velrevel.droid.Activities
                 return;
             product.Quantity += change;
             adapter.NotifyItemChanged(position);
-            SaveCart();
+            SaveCart(_cart);
         }
 
         private void RemoveProduct(Reserve reserve, PurchasesRecyclerAdapter adapter, int position)
@@ -87,7 +78,7 @@ namespace Velrevel.droid.Activities
             {
                 adapter.NotifyItemRemoved(position);
             }
-            SaveCart();
+            SaveCart(_cart);
         }
 
         /// <summary>
@@ -154,7 +145,7 @@ namespace Velrevel.droid.Activities
             {
                 GAService.GetGASInstance().TrackAppEvent(GAEventCategory.ReserveSuccess, reserve.Pharmacy.SN.ToString());
                 _cart.Remove(reserve);
-                SaveCart();
+                SaveCart(_cart);
                 ShowReserves();
                 var message = string.Format(Resources.GetString(Resource.String.reserve_success), answer.Code);
                 new AlertDialog.Builder(this)
@@ -199,7 +190,7 @@ namespace Velrevel.droid.Activities
                 }
                 ShowReserves();
             }
-            SaveCart();
+            SaveCart(_cart);
             new AlertDialog.Builder(this)
                 .SetMessage(Resource.String.reserve_changed)
                 .SetPositiveButton(Resource.String.ok, (o, e) => { })

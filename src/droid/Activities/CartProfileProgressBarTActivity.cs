@@ -7,6 +7,8 @@ using Velrevel.droid.Classes;
 using Android.Graphics.Drawables;
 using Android.OS;
 using Velrevel.shared;
+using Velrevel.shared.Classes;
+using Newtonsoft.Json;
 
 namespace Velrevel.droid.Activities
 {
@@ -162,6 +164,18 @@ namespace Velrevel.droid.Activities
         {
             var cart = Application.Context.GetSharedPreferences("restoreState", FileCreationMode.Private).GetCart();
             CartProductsCount = cart.ProductsCount;
+        }
+
+        /// <summary>
+        /// Stores the cart, flags the change for the screens below and updates the badge.
+        /// </summary>
+        protected void SaveCart(Cart cart)
+        {
+            var editor = Application.Context.GetSharedPreferences("restoreState", FileCreationMode.Private).Edit();
+            editor.PutString("cart", JsonConvert.SerializeObject(cart));
+            editor.PutBoolean("productsCountChanged", true);
+            editor.Apply();
+            UpdateCartProductsCount();
         }
     }
 }

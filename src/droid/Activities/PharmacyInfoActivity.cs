@@ -157,12 +157,7 @@ namespace Velrevel.droid.Activities
                 boughtProduct.Quantity++;
             }
 
-            var editor = pref.Edit();
-            editor.PutString("cart", JsonConvert.SerializeObject(cart));
-            editor.PutBoolean("productsCountChanged", true);
-            editor.Apply();
-
-            UpdateCartProductsCount();
+            SaveCart(cart);
         }
 
         private List<Pharmacy> LoadFavoritePharmacies()
