@@ -120,7 +120,10 @@ namespace Velrevel.Tests
                 screen = app.Run("row " + List + " 2", "click pharmacyFavoriteButton");
                 Assert.Contains("pharmacyFavoriteButton Button \"Добавить в мои аптеки\"", screen);
                 // «Печерская» has no phone: no phone button.
-                Assert.DoesNotContain("pharmacyPhoneButton", app.Run("back", "row " + List + " 1 filtered_by", "dialog 0", "row " + List + " 4"));
+                screen = app.Run("back", "row " + List + " 1 filtered_by", "dialog 0", "row " + List + " 4");
+                Assert.Contains("activity: PharmacyInfoActivity", screen);
+                Assert.Contains("pharmacyName TextView \"Аптека «Печерская»\"", screen);
+                Assert.DoesNotContain("pharmacyPhoneButton", screen);
             }
         }
     }

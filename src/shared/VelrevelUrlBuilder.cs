@@ -42,7 +42,10 @@ namespace Velrevel.shared {
 				"area_id=" + WebUtility.UrlEncode(areaId) + "&" +
 				"sdt=" + WebUtility.UrlEncode(sdt);
 		}
-		public static class SearchType { public const int SearchTypeGoods = 0, SearchTypeMedicalName = 1; }
+		public static class SearchType {
+			public const int SearchTypeGoods = 0;
+			public const int SearchTypeMedicalName = 1;
+		}
 		public struct ReserveHistoryType {
 			public static string Actual => "actual";
 			public static string History => "history";

@@ -82,7 +82,7 @@ namespace Velrevel.droid.Activities
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
             // The profile is opened for result too, so that its settings' result reaches this screen.
-            if (item.ItemId == Resource.Id.Settings || item.ItemId == Resource.Id.profileBut)
+            if (item.ItemId == Resource.Id.profileBut)
             {
                 StartActivityForResult(new Intent(this, typeof(UserProfileActivity)), 1);
                 return true;

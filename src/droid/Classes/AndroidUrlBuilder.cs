@@ -16,10 +16,10 @@ namespace Velrevel.droid.Classes
 	public static class AndroidUrlBuilder
 	{
 		/// <summary>
-		/// Sends a GET, or a POST of the body when one is given, with the app's signing-certificate fingerprint and the user's language as
-		/// headers, then parses the body as JSON. Timeouts and other WebExceptions reach the
-		/// caller. Any other failure is reported to GAService and returns an empty-string JsonValue
-		/// instead of throwing.
+		/// Sends a GET, or a POST of the body when one is given, with the app's signing-certificate
+		/// fingerprint and the user's language as headers, then parses the body as JSON. Timeouts
+		/// and other WebExceptions reach the caller. Any other failure is reported to GAService and
+		/// returns an empty-string JsonValue instead of throwing.
 		/// </summary>
 		public static async Task<JsonValue> FetchWebRequestAsync(Context context, string url, string userId = null, string body = null)
 		{

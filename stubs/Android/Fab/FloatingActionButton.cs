@@ -7,13 +7,11 @@ namespace Refractored.Fab
 {
     public enum FabSize
     {
-        Normal,
         Mini
     }
 
     public class FloatingActionButton : ImageButton
     {
-        public FloatingActionButton(Context context) : base(context) { }
         public FloatingActionButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public FabSize Size { get; set; }

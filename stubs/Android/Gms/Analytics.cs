@@ -54,7 +54,6 @@ namespace Android.Gms.Analytics
             public EventBuilder SetCategory(string category) => Set("&ec", category);
             public EventBuilder SetAction(string action) => Set("&ea", action);
             public EventBuilder SetLabel(string label) => Set("&el", label);
-            public EventBuilder SetValue(long value) => Set("&ev", value.ToString());
         }
 
         public class ExceptionBuilder : HitBuilder<ExceptionBuilder>

@@ -16,8 +16,6 @@ namespace Android.Views
 {
     public class ContextThemeWrapper : ContextWrapper
     {
-        public ContextThemeWrapper() { }
-        public ContextThemeWrapper(Context @base, int themeResId) : base(@base) { }
     }
 }
 
@@ -89,7 +87,6 @@ namespace Android.App
         public void StartActivityForResult(Intent intent, int requestCode) => StandIn.Device.Launch(this, intent, requestCode);
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
-        protected virtual void OnStart() { }
         protected virtual void OnResume() { }
         protected virtual void OnPause() { }
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
@@ -103,7 +100,6 @@ namespace Android.App
             OnCreate(null);
             foreach (var m in Managers.ToList())
                 m.Execute();
-            OnStart();
             Resume();
             var menu = new Menu(this);
             OptionsMenu = OnCreateOptionsMenu(menu) ? menu : null;
@@ -223,7 +219,6 @@ namespace Android.App
             return this;
         }
 
-        public int Commit() => _manager.Commit(_ops);
         public int CommitAllowingStateLoss() => _manager.Commit(_ops);
     }
 }
@@ -242,13 +237,11 @@ namespace StandIn
         public View View { get; internal set; }
         public bool IsVisible => Host != null && !Hidden && View != null;
         public Resources Resources => Host.Resources;
-        public string GetString(int resId) => Host.GetString(resId);
         public void StartActivity(Intent intent) => Host.StartActivity(intent);
 
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
         public virtual void OnResume() { }
-        public virtual void OnPause() { }
     }
 
     public abstract class FragmentManagerCore : Java.Lang.Object
@@ -365,7 +358,6 @@ namespace StandIn
                 return;
             f.Resumed = false;
             f.Children?.Pause();
-            f.OnPause();
         }
 
         internal void Resume() => _added.ToList().ForEach(Resume);

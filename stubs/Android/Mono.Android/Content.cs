@@ -58,10 +58,7 @@ namespace Android.Content
 
     public class ContextWrapper : Context
     {
-        readonly Context _base;
-        public ContextWrapper() { }
-        public ContextWrapper(Context @base) { _base = @base; }
-        public Context BaseContext => _base ?? this;
+        public Context BaseContext => this;
     }
 
     [Flags]
@@ -114,7 +111,6 @@ namespace Android.Content
         public Intent SetType(string type) { _type = type; return this; }
         public Intent SetPackage(string packageName) { Package = packageName; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
-        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
 
         public static Intent CreateChooser(Intent target, string title) => new Intent("android.intent.action.CHOOSER") { Target = target }.PutExtra("android.intent.extra.TITLE", title);
 
@@ -138,7 +134,6 @@ namespace Android.Content
     public interface ISharedPreferencesEditor
     {
         void Apply();
-        bool Commit();
         ISharedPreferencesEditor PutBoolean(string key, bool value);
         ISharedPreferencesEditor PutInt(string key, int value);
         ISharedPreferencesEditor PutString(string key, string value);
@@ -150,7 +145,7 @@ namespace Android.Content
         void OnSharedPreferenceChanged(ISharedPreferences sharedPreferences, string key);
     }
 
-    // One store per name, kept in memory and written as a JSON file under the data folder on every Apply/Commit.
+    // One store per name, kept in memory and written as a JSON file under the data folder on every Apply.
     internal class SharedPreferences : Java.Lang.Object, ISharedPreferences
     {
         static readonly Dictionary<string, SharedPreferences> _stores = new Dictionary<string, SharedPreferences>();
@@ -249,12 +244,6 @@ namespace Android.Content
                 _store.Save(changes);
             }
 
-            public bool Commit()
-            {
-                Apply();
-                return true;
-            }
-
             public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
             public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
             public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
@@ -264,8 +253,7 @@ namespace Android.Content
 
     public class ClipData : Java.Lang.Object
     {
-        internal string Text;
-        public static ClipData NewPlainText(string label, string text) => new ClipData { Text = text };
+        public static ClipData NewPlainText(string label, string text) => new ClipData();
     }
 
     public class ClipboardManager : Java.Lang.Object

@@ -71,8 +71,6 @@ namespace Java.Security
             switch (algorithm.Replace("-", "").ToUpperInvariant())
             {
                 case "SHA1": return new MessageDigest(HashAlgorithmName.SHA1);
-                case "SHA256": return new MessageDigest(HashAlgorithmName.SHA256);
-                case "MD5": return new MessageDigest(HashAlgorithmName.MD5);
             }
             throw new NoSuchAlgorithmException(algorithm);
         }
@@ -100,14 +98,13 @@ namespace Java.Security.Cert
 
     public abstract class Certificate : Java.Lang.Object
     {
-        public abstract byte[] GetEncoded();
     }
 
     public class X509Certificate : Certificate
     {
         readonly System.Security.Cryptography.X509Certificates.X509Certificate2 _cert;
         internal X509Certificate(System.Security.Cryptography.X509Certificates.X509Certificate2 cert) { _cert = cert; }
-        public override byte[] GetEncoded() => _cert.RawData;
+        public byte[] GetEncoded() => _cert.RawData;
     }
 
     public class CertificateFactory : Java.Lang.Object

@@ -7,7 +7,6 @@ namespace Android.OS
 {
     public enum BuildVersionCodes
     {
-        Lollipop = 21,
         LollipopMr1 = 22,
         M = 23
     }

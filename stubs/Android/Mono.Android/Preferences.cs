@@ -40,7 +40,7 @@ namespace Android.Preferences
                     {
                         Entries = Array(context, e), EntryValues = Array(context, e, "entryValues")
                     },
-                    "SwitchPreference" or "CheckBoxPreference" => new SwitchPreference(context),
+                    "SwitchPreference" => new SwitchPreference(context),
                     _ => new Preference(context)
                 };
                 p.Key = (string)e.Attribute(Ns + "key");

@@ -47,11 +47,11 @@ namespace Android.Content.Res
         XElement Value(int id)
         {
             var name = StandIn.ResourceTable.NameOf(id);
-            return (name == null ? null : StandIn.ResourceTable.Value(StandIn.ResourceTable.TypeOf(id), name, Configuration.Locale))
+            return (name == null ? null : StandIn.ResourceTable.Value(StandIn.ResourceTable.TypeOf(id), name))
                 ?? throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
         }
 
-        string Text(XElement e) => StandIn.ResourceTable.Resolve(e, Configuration.Locale);
+        string Text(XElement e) => StandIn.ResourceTable.Resolve(e);
 
         public string GetString(int id) => Text(Value(id));
         public string[] GetStringArray(int id) => Value(id).Elements("item").Select(Text).ToArray();
@@ -62,15 +62,12 @@ namespace Android.Content.Res
         {
             var v = Text(Value(id));
             var n = v.TrimEnd("abcdefghijklmnopqrstuvwxyz".ToCharArray());
-            var f = float.Parse(n, System.Globalization.CultureInfo.InvariantCulture);
-            return v.EndsWith("px") ? f : f * DisplayMetrics.Density;
+            return float.Parse(n, System.Globalization.CultureInfo.InvariantCulture) * DisplayMetrics.Density;
         }
 
         internal static int Color(string v)
         {
             var h = v.TrimStart('#');
-            if (h.Length <= 4)
-                h = string.Concat(h.Select(c => $"{c}{c}"));
             return (int)(Convert.ToUInt32(h, 16) | (h.Length == 6 ? 0xFF000000u : 0));
         }
 
@@ -103,7 +100,6 @@ namespace Android.Content.PM
 
     public class PackageInfo : Java.Lang.Object
     {
-        public string PackageName { get; internal set; }
         public Signature[] Signatures { get; internal set; }
     }
 
@@ -138,7 +134,6 @@ namespace Android.Content.PM
                 throw new NameNotFoundException(packageName);
             return new PackageInfo
             {
-                PackageName = packageName,
                 Signatures = flags.HasFlag(PackageInfoFlags.Signatures) ? new[] { new Signature(Certificate()) } : null
             };
         }
@@ -166,7 +161,6 @@ namespace Android.Util
     public enum ComplexUnitType
     {
         Px = 0,
-        Dip = 1,
         Sp = 2
     }
 

@@ -39,7 +39,6 @@ namespace Android.Views
         public int Height { get; private set; }
         public int Bottom => Height;
         public Android.OS.IBinder WindowToken => null;
-        internal int Background;
 
         public event EventHandler Click;
 
@@ -55,7 +54,7 @@ namespace Android.Views
         public View FindViewById(int id) => Find(id);
         internal virtual View Find(int id) => Id == id ? this : null;
 
-        public void SetBackgroundResource(int resid) => Background = resid;
+        public void SetBackgroundResource(int resid) { }
         public void Invalidate() { }
         protected virtual void OnDraw(Canvas canvas) { }
         protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec) => SetMeasuredDimension(MeasureSpec.GetSize(widthMeasureSpec), MeasureSpec.GetSize(heightMeasureSpec));
@@ -167,15 +166,10 @@ namespace Android.Views
 
         public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
 
-        // A <merge> root adds its children to root and returns root; otherwise the new view, attached to root if asked.
+        // The new view, attached to root if asked.
         public View Inflate(int resource, ViewGroup root, bool attachToRoot)
         {
             var e = Xml(resource) ?? throw new Java.Lang.RuntimeException("no layout " + resource);
-            if (e.Name.LocalName == "merge")
-            {
-                AddChildren(e, root);
-                return root;
-            }
             var view = Create(e);
             if (!attachToRoot || root == null)
                 return view;
@@ -214,17 +208,14 @@ namespace Android.Views
                     continue;
                 }
                 var view = Inflate(ResourceTable.Ref((string)e.Attribute("layout")), group, false);
-                if (view != group)
-                {
-                    Read(view, e);
-                    group.AddView(view);
-                }
+                Read(view, e);
+                group.AddView(view);
             }
         }
 
         View Create(XElement e)
         {
-            var name = e.Name.LocalName == "view" ? (string)e.Attribute("class") : e.Name.LocalName;
+            var name = e.Name.LocalName;
             Type type;
             lock (_types)
                 if (!_types.TryGetValue(name, out type))
@@ -261,8 +252,6 @@ namespace Android.Views
                 if (A("imeOptions") is string ime && Enum.TryParse(ime.Split('|')[0].Replace("action", ""), true, out ImeAction action))
                     text.ImeOptions = action;
             }
-            if (view is ImageView image && ResourceTable.Ref(A("src")) is int src && src != 0)
-                image.SetImageResource(src);
         }
     }
 
@@ -345,16 +334,13 @@ namespace Android.Views
 
     public class Window : Java.Lang.Object
     {
-        internal WindowManagerFlags Flags;
-        internal SoftInput SoftInputMode;
-
         public Window(Context context) { }
 
-        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
-        public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
-        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | (flags & mask);
+        public void AddFlags(WindowManagerFlags flags) { }
+        public void ClearFlags(WindowManagerFlags flags) { }
+        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) { }
         public void SetLayout(int width, int height) { }
-        public void SetSoftInputMode(SoftInput mode) => SoftInputMode = mode;
+        public void SetSoftInputMode(SoftInput mode) { }
     }
 }
 
@@ -362,14 +348,8 @@ namespace Android.Views.InputMethods
 {
     public enum ImeAction
     {
-        ImeNull = 0,
-        None = 1,
-        Go = 2,
         Search = 3,
-        Send = 4,
-        Next = 5,
-        Done = 6,
-        Previous = 7
+        Done = 6
     }
 
     public enum HideSoftInputFlags

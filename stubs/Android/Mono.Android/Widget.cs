@@ -80,11 +80,9 @@ namespace Android.Widget
 
     public class ImageView : View
     {
-        internal int ImageResource;
-
         public ImageView(Context context, IAttributeSet attrs = null) : base(context, attrs) { }
 
-        public void SetImageResource(int resId) => ImageResource = resId;
+        public void SetImageResource(int resId) { }
     }
 
     public class ImageButton : ImageView
@@ -119,8 +117,7 @@ namespace Android.Widget
 
     public enum ToastLength
     {
-        Short = 0,
-        Long = 1
+        Short = 0
     }
 
     public class Toast : Java.Lang.Object

@@ -1,5 +1,5 @@
 // Stand-in internals: the phone itself. One UI thread with a queue and a SynchronizationContext, the activity back
-// stack, the driving commands of DESIGN.md and the screen printer.
+// stack, the driving commands of the README's command table and the screen printer.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

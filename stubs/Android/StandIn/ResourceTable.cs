@@ -1,5 +1,5 @@
 // Stand-in internals: the app's resources, found through its [assembly: Android.Runtime.ResourceDesigner] class and the
-// "Resources" folder copied beside the app assembly (layout/, values*/, menu/, xml/, drawable/, anim/).
+// "Resources" folder copied beside the app assembly (layout/, values/, menu/, xml/, drawable/, anim/).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,7 +19,7 @@ namespace StandIn
         };
         static Dictionary<int, (string Type, string Name)> _names;
         static Dictionary<(string, string), int> _ids;
-        static Dictionary<string, Dictionary<(string, string), XElement>> _values;
+        static Dictionary<(string, string), XElement> _values;
 
         public static string Dir => Path.Combine(Path.GetDirectoryName(Device.App.Location), "Resources");
 
@@ -91,39 +91,33 @@ namespace StandIn
             return IdOf(parts[0], parts[1]);
         }
 
-        // values*/*.xml: every named element by (type, name) per folder; string-array and integer-array are "array".
-        internal static XElement Value(string type, string name, Java.Util.Locale locale)
+        // values/*.xml: every named element by (type, name); string-array and integer-array are "array".
+        internal static XElement Value(string type, string name)
         {
             if (_values == null)
             {
-                var values = new Dictionary<string, Dictionary<(string, string), XElement>>();
-                foreach (var d in Directory.Exists(Dir) ? Directory.GetDirectories(Dir, "values*") : new string[0])
-                {
-                    var table = values[Path.GetFileName(d)] = new Dictionary<(string, string), XElement>();
-                    foreach (var f in Directory.GetFiles(d, "*.xml"))
-                        foreach (var e in XDocument.Load(f).Root.Elements())
-                        {
-                            var t = e.Name.LocalName == "item" ? (string)e.Attribute("type") : e.Name.LocalName;
-                            table[(t.EndsWith("-array") ? "array" : t, (string)e.Attribute("name"))] = e;
-                        }
-                }
+                var values = new Dictionary<(string, string), XElement>();
+                var d = Path.Combine(Dir, "values");
+                foreach (var f in Directory.Exists(d) ? Directory.GetFiles(d, "*.xml") : new string[0])
+                    foreach (var e in XDocument.Load(f).Root.Elements())
+                    {
+                        var t = e.Name.LocalName == "item" ? (string)e.Attribute("type") : e.Name.LocalName;
+                        values[(t.EndsWith("-array") ? "array" : t, (string)e.Attribute("name"))] = e;
+                    }
                 _values = values;
             }
-            foreach (var folder in new[] { "values-" + locale?.Language + "-r" + locale?.Country, "values-" + locale?.Language, "values" })
-                if (_values.TryGetValue(folder, out var t) && t.TryGetValue((type, name), out var e))
-                    return e;
-            return null;
+            return _values.TryGetValue((type, name), out var v) ? v : null;
         }
 
         // The text of a value: references followed, Android's escapes and surrounding quotes undone.
-        internal static string Resolve(XElement e, Java.Util.Locale locale)
+        internal static string Resolve(XElement e)
         {
             var v = e.Value.Trim();
             if (v.StartsWith("@") && v.Contains('/'))
             {
                 var p = v.TrimStart('@').Split('/');
-                var r = Value(p[0], p[1], locale);
-                return r == null ? v : Resolve(r, locale);
+                var r = Value(p[0], p[1]);
+                return r == null ? v : Resolve(r);
             }
             if (v.Length > 1 && v[0] == '"' && v[v.Length - 1] == '"')
                 v = v.Substring(1, v.Length - 2);

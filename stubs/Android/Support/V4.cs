@@ -45,7 +45,6 @@ namespace Android.Support.V4.App
         public FragmentTransaction Hide(Fragment fragment) => Op(() => _manager.SetHidden(fragment, true));
         public FragmentTransaction Show(Fragment fragment) => Op(() => _manager.SetHidden(fragment, false));
         public FragmentTransaction SetCustomAnimations(int enter, int exit) => this;
-        public int Commit() => _manager.Commit(_ops);
         public int CommitAllowingStateLoss() => _manager.Commit(_ops);
     }
 

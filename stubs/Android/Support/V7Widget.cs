@@ -13,10 +13,8 @@ namespace Android.Support.V7.Widget
     public class RecyclerView : ViewGroup
     {
         readonly List<ViewHolder> _holders = new List<ViewHolder>();
-        readonly List<ItemDecoration> _decorations = new List<ItemDecoration>();
         readonly RecycledViewPool _pool = new RecycledViewPool();
         Adapter _adapter;
-        LayoutManager _layout;
         bool _pending;
 
         public RecyclerView(Context context, IAttributeSet attrs = null) : base(context, attrs) { }
@@ -33,9 +31,9 @@ namespace Android.Support.V7.Widget
         }
 
         public Adapter GetAdapter() => _adapter;
-        public void SetLayoutManager(LayoutManager layout) => _layout = layout;
-        public void AddItemDecoration(ItemDecoration decor) => _decorations.Add(decor);
-        public void RemoveItemDecoration(ItemDecoration decor) => _decorations.Remove(decor);
+        public void SetLayoutManager(LayoutManager layout) { }
+        public void AddItemDecoration(ItemDecoration decor) { }
+        public void RemoveItemDecoration(ItemDecoration decor) { }
         public RecycledViewPool GetRecycledViewPool() => _pool;
         public int GetChildAdapterPosition(View child) => _holders.Find(h => h.ItemView == child)?.AdapterPosition ?? -1;
 
@@ -128,14 +126,12 @@ namespace Android.Support.V7.Widget
 
         public abstract class ItemDecoration : Java.Lang.Object
         {
-            public virtual void OnDraw(Canvas c, RecyclerView parent, State state) { }
             public virtual void OnDrawOver(Canvas c, RecyclerView parent, State state) { }
             public virtual void GetItemOffsets(Rect outRect, View view, RecyclerView parent, State state) { }
         }
 
         public class State : Java.Lang.Object
         {
-            public int ItemCount { get; internal set; }
         }
 
         public class RecycledViewPool : Java.Lang.Object

@@ -36,9 +36,8 @@ namespace Android.Support.Design.Widget
 
 namespace Android.Support.V4.Widget
 {
-    public class NestedScrollView : FrameLayout
+    public class NestedScrollView
     {
-        public NestedScrollView(Context context, IAttributeSet attrs = null) : base(context, attrs) { }
     }
 }
 
@@ -46,21 +45,19 @@ namespace Android.Support.V4.View
 {
     public abstract class PagerAdapter : Java.Lang.Object
     {
-        internal event System.Action Changed;
-
         public abstract int Count { get; }
         public virtual ICharSequence GetPageTitleFormatted(int position) => null;
-        public void NotifyDataSetChanged() => Changed?.Invoke();
 
         // The view of the page at position, shown in container (FragmentPagerAdapter gives its fragment's view).
         internal virtual Android.Views.View PageView(ViewGroup container, int position) => null;
     }
 
-    // Prints a line "page N: title" per page and, under the current page, its view.
+    // Prints a line "page N: title" per page and, under the current page, its view; the app never turns the page,
+    // so the first one is current.
     public class ViewPager : ViewGroup
     {
+        const int Current = 0;
         PagerAdapter _adapter;
-        int _current;
 
         public ViewPager(Context context, IAttributeSet attrs = null) : base(context, attrs) { }
 
@@ -69,21 +66,7 @@ namespace Android.Support.V4.View
             get => _adapter;
             set
             {
-                if (_adapter != null)
-                    _adapter.Changed -= ShowPage;
                 _adapter = value;
-                if (value != null)
-                    value.Changed += ShowPage;
-                ShowPage();
-            }
-        }
-
-        public int CurrentItem
-        {
-            get => _current;
-            set
-            {
-                _current = value;
                 ShowPage();
             }
         }
@@ -91,9 +74,9 @@ namespace Android.Support.V4.View
         void ShowPage()
         {
             RemoveAllViews();
-            if (_adapter == null || _current >= _adapter.Count)
+            if (_adapter == null || Current >= _adapter.Count)
                 return;
-            var view = _adapter.PageView(this, _current);
+            var view = _adapter.PageView(this, Current);
             if (view != null && view.Parent == null)
                 AddView(view);
         }
@@ -106,8 +89,8 @@ namespace Android.Support.V4.View
                 depth++;
             for (var i = 0; _adapter != null && i < _adapter.Count; i++)
             {
-                sb.Append(' ', depth * 2).AppendLine("page " + i + ": " + _adapter.GetPageTitleFormatted(i) + (i == _current ? " (current)" : ""));
-                if (i == _current)
+                sb.Append(' ', depth * 2).AppendLine("page " + i + ": " + _adapter.GetPageTitleFormatted(i) + (i == Current ? " (current)" : ""));
+                if (i == Current)
                     for (var c = 0; c < ChildCount; c++)
                         GetChildAt(c).Describe(sb, depth + 1);
             }
