@@ -20,6 +20,7 @@ namespace Velrevel.Tests
     public sealed class AppSession : IDisposable
     {
         private readonly string _dataDir = Directory.CreateTempSubdirectory("velrevel-device").FullName;
+        private readonly int _port;
 
         public string Screen { get; private set; }
 
@@ -27,7 +28,7 @@ namespace Velrevel.Tests
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var port = _port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             // Each run of the server's entry point keeps its own data, so sessions don't share accounts or stock.
             var server = Assembly.Load("Server").EntryPoint;
@@ -62,6 +63,13 @@ namespace Velrevel.Tests
             for (int i = 0; i < 50 && !Screen.Contains(text); i++)
                 Run("wait 200");
             return Screen;
+        }
+
+        /// <summary>Points the app at a closed port, as when the backend can't be reached though the device is
+        /// online, or back at the backend.</summary>
+        public void BackendReachable(bool reachable)
+        {
+            Environment.SetEnvironmentVariable("VELREVEL_API_URL", "http://127.0.0.1:" + (reachable ? _port : 1));
         }
 
         // Looks for the listening socket rather than connecting to it: a connection that reaches HttpListener while

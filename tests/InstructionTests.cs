@@ -42,7 +42,15 @@ namespace Velrevel.Tests
             using (var app = new AppSession())
             {
                 app.RunUntil("аптеки с нур", "type searchEditText нур");
-                var screen = app.Run("row typeAheadRecyclerView 0", "click SaveTheMedicineButton");
+                // The backend out of reach: the user is told and can save again.
+                app.Run("row typeAheadRecyclerView 0");
+                app.BackendReachable(false);
+                var screen = app.Run("click SaveTheMedicineButton");
+                Assert.Contains("message: Нет подключения к интернету", screen);
+                Assert.Contains("SaveTheMedicineButton Button \"Сохранить препарат\"\n", screen.Replace("\r", ""));
+                Assert.DoesNotContain("progressBar", screen);
+                app.BackendReachable(true);
+                screen = app.Run("dialog positive", "click SaveTheMedicineButton");
                 Assert.Contains("toast: Препарат сохранён", screen);
                 Assert.Contains("SaveTheMedicineButton Button \"Сохранить препарат\" (disabled)", screen);
                 screen = app.Run("back");

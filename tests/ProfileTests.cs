@@ -32,7 +32,14 @@ namespace Velrevel.Tests
                 app.Run(AccountTests.LogIn);
                 app.Run("click personalDataButton");
                 Assert.Contains("user_phone_p EditText \"+380501234567\"", app.Screen);
-                app.Run("type user_phone_p 38 (067) 111-22-33 44");
+                // The backend out of reach: the save says so and leaves the screen usable.
+                app.BackendReachable(false);
+                app.Run("type user_name_p Иван Сидоренко", "click save_button");
+                Assert.Contains("message: Нет подключения к интернету", app.Screen);
+                Assert.DoesNotContain("crash:", app.Screen);
+                Assert.DoesNotContain("mprogressbar", app.Screen);
+                app.BackendReachable(true);
+                app.Run("dialog positive", "type user_phone_p 38 (067) 111-22-33 44");
                 Assert.Contains("user_phone_p EditText \"+380671112233\"", app.Screen);
 
                 app.Run("type user_name_p Иван Сидоренко", "click save_button");

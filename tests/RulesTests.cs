@@ -97,8 +97,8 @@ namespace Velrevel.Tests
                 Assert.False(s.IsOpened());
                 Assert.Equal("", s.WillOpenAt(out _));
             }
-            // 0:00-23:59 has an exclusive end, so the last minute of the day reads closed.
-            if (roundTheClock && DateTime.Now.TimeOfDay < new TimeSpan(23, 59, 0))
+            // 0:00-23:59 is open all day, its last minute too.
+            if (roundTheClock)
                 Assert.True(s.IsOpened());
         }
 
@@ -122,8 +122,38 @@ namespace Velrevel.Tests
             s = new Schedule(string.Join(";", days) + ";");
             Assert.Equal("0:00 - 23:59", s.CurrentDate().ToString());
             Assert.False(s.RoundTheClock);
-            if (DateTime.Now.TimeOfDay < new TimeSpan(23, 59, 0))
-                Assert.True(s.IsOpened());
+            Assert.True(s.IsOpened());
+        }
+
+        // ---------------------------------------------------------------- sorts and URLs
+
+        [Fact]
+        public void Sorts_ByPrice_PutsAPharmacyWithoutRestsLast()
+        {
+            var byPharmacy = new Dictionary<Pharmacy, List<Rest>> { [Ph(101)] = new List<Rest> { new Rest { Price = new Price("90,00") } },
+                [Ph(102)] = new List<Rest>(), [Ph(103)] = new List<Rest> { new Rest { Price = new Price("95,00"), ReservePrice = new Price("80,00") } } };
+            Sorts.ByPrice(ref byPharmacy);
+            Assert.Equal(new[] { 103, 101, 102 }, byPharmacy.Keys.Select(p => p.SN));
+        }
+
+        // The server reads coordinates with a dot, whatever the device's culture writes.
+        [Fact]
+        public void UrlBuilder_WritesCoordinatesWithADot_InACommaCulture()
+        {
+            var before = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("uk-UA");
+            try
+            {
+                var at = new LatLng(50.45, 30.52);
+                Assert.EndsWith("getregion/?lon=30.52&lat=50.45&getaddress=1", VelrevelUrlBuilder.Address(at));
+                Assert.EndsWith("getrest/?lat=50.45&lon=30.52&dosage_id=5001", VelrevelUrlBuilder.Rests(new Region { PreciseLocation = at }, 5001));
+                var town = new Region { Northeast = new LatLng(50.75, 30.75), Southwest = new LatLng(50.25, 30.25) };
+                Assert.EndsWith("getrest/?lat=50.5&lon=30.5&q=%D0%BD%D1%83%D1%80", VelrevelUrlBuilder.Rests(town, VelrevelUrlBuilder.SearchType.SearchTypeGoods, "нур"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = before;
+            }
         }
 
         // ---------------------------------------------------------------- JSON parsers

@@ -49,6 +49,12 @@ namespace Velrevel.Tests
                 app.Run("pref autoupdateLocationSwitch true", "back", "back", "wait 1000");
                 Assert.Contains("activity: PharmaciesActivity", app.Screen);
                 Assert.Contains("detail TextView \"Киев\"", app.Screen);
+
+                // Off again, the town stays when the device moves to Chernihiv.
+                app.Run("menu profileBut", "click settingsButton", "pref autoupdateLocationSwitch false");
+                Assert.Contains("pref autoupdateLocationSwitch \"Определять местоположение автоматически\" = off (Выключено)", app.Screen);
+                app.Run("back", "back", "back", "location 51.49 31.29", "click PharmaciesButton", "click changeFragment_Map");
+                Assert.Contains("detail TextView \"Киев\"", app.Screen);
             }
         }
 

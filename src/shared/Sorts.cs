@@ -25,7 +25,7 @@ namespace Velrevel.shared {
 		public static void ByPrice(ref Dictionary<Pharmacy, List<Rest>> pharmaciesAndRests) {
 			if (pharmaciesAndRests.Count <= 0 || pharmaciesAndRests.First().Value.Count <= 0) return;
 			pharmaciesAndRests = pharmaciesAndRests
-				.OrderBy(x => Price.Min(x.Value[0].Price, x.Value[0].ReservePrice))
+				.OrderBy(x => x.Value.Count > 0 ? Price.Min(x.Value[0].Price, x.Value[0].ReservePrice) : new Price(Price.UnknownValue))
 				.ToDictionary(
 					kvp => kvp.Key,
 					x => x.Value

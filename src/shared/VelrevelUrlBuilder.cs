@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net;
 using Android.Gms.Maps.Model;
 using Velrevel.shared.Classes;
@@ -55,8 +56,8 @@ namespace Velrevel.shared {
 			var center = region.IsPrecisePlace ? region.PreciseLocation :
 				new LatLng((region.Northeast.Latitude + region.Southwest.Latitude) / 2,
 					(region.Northeast.Longitude + region.Southwest.Longitude) / 2);
-			var latitude = center.Latitude;
-			var longitude = center.Longitude;
+			var latitude = center.Latitude.ToString(CultureInfo.InvariantCulture);
+			var longitude = center.Longitude.ToString(CultureInfo.InvariantCulture);
 			switch (searchType) {
 				case SearchType.SearchTypeGoods:
 					return Domen +
@@ -103,8 +104,8 @@ namespace Velrevel.shared {
 			var center = region.IsPrecisePlace ? region.PreciseLocation :
 				new LatLng((region.Northeast.Latitude + region.Southwest.Latitude) / 2,
 					(region.Northeast.Longitude + region.Southwest.Longitude) / 2);
-			var latitude = center.Latitude;
-			var longitude = center.Longitude;
+			var latitude = center.Latitude.ToString(CultureInfo.InvariantCulture);
+			var longitude = center.Longitude.ToString(CultureInfo.InvariantCulture);
 			return Domen +
 				   "getrest/?" +
 				   "lat=" + latitude + "&" +
@@ -151,8 +152,8 @@ namespace Velrevel.shared {
 		public static string Region(LatLng latLng) {
 			return Domen + 
 				"getregion/?" +
-				"lon=" + latLng.Longitude + "&" +
-				"lat=" + latLng.Latitude;
+				"lon=" + latLng.Longitude.ToString(CultureInfo.InvariantCulture) + "&" +
+				"lat=" + latLng.Latitude.ToString(CultureInfo.InvariantCulture);
 		}
 
 		public static string Address(LatLng latLng) {

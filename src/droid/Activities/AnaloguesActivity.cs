@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Content.PM;
 using Android.OS;
+using Android.Widget;
 using Velrevel.droid.Classes;
 using Velrevel.droid.Fragments;
 using Velrevel.shared;
@@ -23,7 +24,11 @@ namespace Velrevel.droid.Activities
             base.OnCreate(savedInstanceState);
             GAService.GetGASInstance().TrackAppPage("Analogues");
             SetUpToolbar(Resource.String.analogues);
-            SupportFragmentManager.BeginTransaction().Add(Resource.Id.container, AnaloguesFragment = new AnaloguesFragment()).CommitAllowingStateLoss();
+            // A recreated activity gets its fragment back from the saved state.
+            if (savedInstanceState == null)
+                SupportFragmentManager.BeginTransaction().Add(Resource.Id.container, AnaloguesFragment = new AnaloguesFragment()).CommitAllowingStateLoss();
+            else
+                AnaloguesFragment = (AnaloguesFragment)SupportFragmentManager.FindFragmentById(Resource.Id.container);
 			await SearchIfNeeded();
         }
 
@@ -64,6 +69,7 @@ namespace Velrevel.droid.Activities
                             GAService.GetGASInstance().TrackAppException($"Fetch analogues {_medicineHeader} {_dosageId} {ex.Message}", ex);
                             break;
                     }
+                    Toast.MakeText(this, Resource.String.loading_data_error, ToastLength.Short).Show();
                 }
             }
             else

@@ -48,10 +48,12 @@ namespace Velrevel.droid.Activities
         {
             _query = e.Text.ToString();
 
-            // Below two characters no request is sent and any pending one is cancelled.
+            // Below two characters no request is sent, any pending one is cancelled, and the id
+            // moves on so that a reply still on its way no longer counts as the latest.
             if (_query.Length < 2)
             {
                 _addressTypeAheadTimer.Stop();
+                _addressTypeAheadTimerId++;
 
                 EmptyLocations();
 
@@ -153,17 +155,18 @@ namespace Velrevel.droid.Activities
                 List<Region> regions;
                 var receivedTextRequestId = JsonTo.JsonToAddresses(json, out regions);
 
-                // The list is cleared before the id check, so a stale or empty reply blanks the
-                // suggestions.
+                // Only the reply for the latest request id is shown; replies can arrive out of
+                // order, and a stale one leaves the suggestions as they are.
+                // We need this to check whether some of the requests returns newer result.
+                // This widget does not receive requests sorted by the time of their sending.
+                if ((_addressTypeAheadTimerId - 1).ToString() != receivedTextRequestId)
+                {
+                    return;
+                }
                 _locationSuggestions.Clear();
 
-                // Only the reply for the latest request id is shown; replies can arrive out of
-                // order.
-                if (((_addressTypeAheadTimerId - 1).ToString() == receivedTextRequestId) && (0 < regions.Count))
+                if (0 < regions.Count)
                 {
-                    // We need this to check whether some of the requests returns newer result.
-                    // This widget does not receive requests sorted by the time of their sending.
-
                     foreach (var region in regions)
                     {
                         _locationSuggestions.Add(region);

@@ -25,10 +25,14 @@ namespace Velrevel.droid.Activities
             SetUpToolbar(Resource.String.instruction);
 
             // The fragment is kept in a field so that SearchAsync can pass the result to it; state
-            // loss is allowed when committing.
-            SupportFragmentManager.BeginTransaction()
-                .Add(Resource.Id.placeForFragment, InstructionFragment = new InstructionFragment())
-                .CommitAllowingStateLoss();
+            // loss is allowed when committing. A recreated activity gets its fragment back from the
+            // saved state.
+            if (savedInstanceState == null)
+                SupportFragmentManager.BeginTransaction()
+                    .Add(Resource.Id.placeForFragment, InstructionFragment = new InstructionFragment())
+                    .CommitAllowingStateLoss();
+            else
+                InstructionFragment = (InstructionFragment)SupportFragmentManager.FindFragmentById(Resource.Id.placeForFragment);
 
             await SearchIfNeeded();
         }
@@ -62,8 +66,8 @@ namespace Velrevel.droid.Activities
                 }
                 catch (Exception ex)
                 {
-                    // Failures other than network ones are only tracked, with the id that was
-                    // asked for; other search types are not reported.
+                    // Failures other than network ones are tracked, with the id that was asked for
+                    // (other search types are not reported), and the user is told.
                     switch (_searchType)
                     {
                         case SearchType.MedicineId:
@@ -73,6 +77,7 @@ namespace Velrevel.droid.Activities
                             GAService.GetGASInstance().TrackAppException($"Fetch instruction {_medicineHeader} {_dosageId} {ex.Message}", ex);
                             break;
                     }
+                    Toast.MakeText(this, Resource.String.loading_data_error, ToastLength.Short).Show();
                 }
             }
             else

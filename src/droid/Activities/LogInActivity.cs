@@ -347,7 +347,7 @@ namespace Velrevel.droid.Activities
         {
             // A successful result can still lack an account or an ID token; such a result is
             // tracked and the login stops.
-            if (result.IsSuccess)
+            if (result?.IsSuccess == true)
             {
                 var account = result?.SignInAccount;
                 if (account == null || account.IdToken == null)
@@ -368,7 +368,7 @@ namespace Velrevel.droid.Activities
             }
             else
             {
-                GAService.GetGASInstance().TrackAppEvent(GAEventCategory.GoogleLogIn, $"{result.Status}");
+                GAService.GetGASInstance().TrackAppEvent(GAEventCategory.GoogleLogIn, $"{result?.Status}");
             }
         }
         #endregion

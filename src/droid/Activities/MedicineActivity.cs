@@ -189,7 +189,7 @@ namespace Velrevel.droid.Activities
             if (_dosages.Count > 0)
             {
                 // The server-side favorite is added first; if it throws, nothing is stored locally
-                // and the method returns, leaving the button disabled and the progress bar shown.
+                // and the method returns with the button enabled again and the user told.
                 if (this.IsOnline())
                 {
                     RunOnUiThread(() =>
@@ -213,6 +213,9 @@ namespace Velrevel.droid.Activities
                     catch (Exception ex)
                     {
                         GAService.GetGASInstance().TrackAppException("Adding Favorite Good " + _medicineItem.MedicineId, ex);
+                        RunOnUiThread(() => ((Button)sender).Enabled = true);
+                        ProgressBarVisibility = false;
+                        TExtensions.ShowNoInternetDialog(this);
                         return;
                     }
                     // Instructions must be saved before the medicine entry, so the offline list

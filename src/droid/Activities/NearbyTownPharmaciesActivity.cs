@@ -84,9 +84,9 @@ namespace Velrevel.droid.Activities
         {
             if (resultCode == Result.Ok && requestCode == 1)
             {
-                // The map style is applied only once the map exists and has loaded; an earlier
-                // result is ignored.
-                if (PharmaciesFragment.PharmaciesMapFragment?.GoogleMap != null &&
+                // The map style is applied only once the fragment and its map exist and the map
+                // has loaded; an earlier result is ignored.
+                if (PharmaciesFragment?.PharmaciesMapFragment?.GoogleMap != null &&
                     PharmaciesFragment.PharmaciesMapFragment.GoogleMapHasLoaded)
                 {
                     // An unknown or missing mapType leaves the current style unchanged.

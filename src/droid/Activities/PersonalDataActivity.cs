@@ -124,11 +124,10 @@ namespace Velrevel.droid.Activities
                     return;
 
                 ProgressBarVisibility = true;
+                UserProfile savedProfile;
                 try
                 {
-                    // The server's reply replaces the profile, so the next save compares against
-                    // the saved values rather than the original ones.
-                    userProfile = JsonTo.JsonToUserProfile( await AndroidUrlBuilder.FetchWebRequestAsync(this, url, pref.GetUserId()));
+                    savedProfile = JsonTo.JsonToUserProfile( await AndroidUrlBuilder.FetchWebRequestAsync(this, url, pref.GetUserId()));
                 }
                 catch (TException e)
                 {
@@ -136,13 +135,23 @@ namespace Velrevel.droid.Activities
                     ProgressBarVisibility = false;
                     return;
                 }
-                if (userProfile == null)
+                catch (Exception e)
+                {
+                    ProgressBarVisibility = false;
+                    this.ShowNoInternetDialog();
+                    GAService.GetGASInstance().TrackAppException("Personal Data save", e);
+                    return;
+                }
+                if (savedProfile == null)
                 {
                     mainLayout.SimpleSnackbar(Resource.String.user_not_found);
                     GAService.GetGASInstance().TrackAppEvent(GAEventCategory.UserData, "authorization update error");
                     ProgressBarVisibility = false;
                     return;
                 }
+                // The server's reply replaces the profile, so the next save compares against
+                // the saved values rather than the original ones.
+                userProfile = savedProfile;
                 // This reuses the editor opened during loading and writes into the same cache.
                 userProfile.Save(edit);
                 edit.PutString("phoneNumber", userProfile.Phone);

@@ -46,8 +46,12 @@ namespace Velrevel.droid.Activities
             _startingLocale = Resources.Configuration.Locale.ToString();
             var pref        = Application.Context.GetSharedPreferences("restoreState", FileCreationMode.Private);
 			_startingAutoupdateLocation = pref.GetBoolean("autoupdateLocation", true);
-            // CommitAllowingStateLoss avoids an exception if the state was already saved.
-            FragmentManager.BeginTransaction().Add(Resource.Id.fragment_container, _preferenceFragment = new SettingsFragment()).CommitAllowingStateLoss();
+            // CommitAllowingStateLoss avoids an exception if the state was already saved. A
+            // recreated activity gets its fragment back from the saved state.
+            if (bundle == null)
+                FragmentManager.BeginTransaction().Add(Resource.Id.fragment_container, _preferenceFragment = new SettingsFragment()).CommitAllowingStateLoss();
+            else
+                _preferenceFragment = (SettingsFragment)FragmentManager.FindFragmentById(Resource.Id.fragment_container);
         }
         #region ------------ AppCompatActivity life cycle ------------
         protected override void OnResume()
@@ -121,20 +125,18 @@ namespace Velrevel.droid.Activities
                     GAService.GetGASInstance().TrackAppEvent(shared.GAEventCategory.MapType, _preferenceFragment.MapTypePref.Value);
                 break;
                 case "autoupdateLocationSwitch":
-					// Turning the switch off writes nothing, so "autoupdateLocation" keeps its
-					// previous value.
-					if (_preferenceFragment.AutoupdateLocationPref.Checked) {
-						if (this.AreLocationServicesEnabled()) {
-							var e = Application.Context.GetSharedPreferences("restoreState", FileCreationMode.Private).Edit();
-							e.PutBoolean("autoupdateLocation", _preferenceFragment.AutoupdateLocationPref.Checked);
-							e.Apply();
-							_preferenceFragment.AutoupdateLocationPref.Summary = (_preferenceFragment.AutoupdateLocationPref.Checked ? Resources.GetString(Resource.String.onStatus) : Resources.GetString(Resource.String.offStatus));
-						} else {
-							// If location services are off, the switch is reset. That fires this
-							// handler again with Checked false, which does nothing.
-							_preferenceFragment.AutoupdateLocationPref.Checked = false;
-							this.ShowLocationServicesDisabledDialog();
-						}
+					// Either position is stored in "autoupdateLocation"; turning the switch on
+					// also needs location services.
+					if (!_preferenceFragment.AutoupdateLocationPref.Checked || this.AreLocationServicesEnabled()) {
+						var e = Application.Context.GetSharedPreferences("restoreState", FileCreationMode.Private).Edit();
+						e.PutBoolean("autoupdateLocation", _preferenceFragment.AutoupdateLocationPref.Checked);
+						e.Apply();
+						_preferenceFragment.AutoupdateLocationPref.Summary = (_preferenceFragment.AutoupdateLocationPref.Checked ? Resources.GetString(Resource.String.onStatus) : Resources.GetString(Resource.String.offStatus));
+					} else {
+						// If location services are off, the switch is reset. That fires this
+						// handler again with Checked false, which stores it as off.
+						_preferenceFragment.AutoupdateLocationPref.Checked = false;
+						this.ShowLocationServicesDisabledDialog();
 					}
 				break;
                 case "saveLastList":

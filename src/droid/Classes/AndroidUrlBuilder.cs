@@ -48,8 +48,9 @@ namespace Velrevel.droid.Classes
 
 				if (await timeProcess == getResponseTask)
 				{
-					// The task has already completed here, so Result does not block.
-					var result = getResponseTask.Result;
+					// The task has already completed here, so the await does not wait; unlike Result,
+					// it rethrows a WebException as it is, for the catch below to pass on.
+					var result = await getResponseTask;
 
 					try
 					{
@@ -240,7 +241,7 @@ namespace Velrevel.droid.Classes
 		{
 			// Results are limited to Ukraine by components=country:UA and localised to the app
 			// language.
-			return $"https://maps.googleapis.com/maps/api/geocode/json?address={address}&components=country:UA&language={context.GetLanguage()}&key={context.Resources.GetString(Resource.String.google_maps_key)}";
+			return $"https://maps.googleapis.com/maps/api/geocode/json?address={WebUtility.UrlEncode(address)}&components=country:UA&language={context.GetLanguage()}&key={context.Resources.GetString(Resource.String.google_maps_key)}";
 		}
 	}
 }

@@ -148,11 +148,12 @@ namespace Velrevel.droid.Fragments
 
         /// <summary>
         /// This overload has no nearby-town data, so the town set equals the full set and
-        /// _nearbyTownNameToInfo keeps any earlier value.
+        /// _nearbyTownNameToInfo is cleared, which makes the list use its short form.
         /// </summary>
         public void ParseAndDisplay(string medicineHeader, string dosageTitle, int dosagesCount, Region region, string userTown, Dictionary<Pharmacy, List<Rest>> pharmaciesAndRests)
         {
             SaveValues(medicineHeader, dosageTitle, region, userTown, dosagesCount);
+            _nearbyTownNameToInfo = null;
             _pharmaciesAndRests = pharmaciesAndRests;
             _pharmaciesAndRestsOfTown = pharmaciesAndRests;
 

@@ -203,7 +203,8 @@ namespace Velrevel.droid.Fragments
                 return;
             };
 
-            RefreshPharmaciesWithReserves += (sender, args) => listRecyclerAdapter.RefreshPharmaciesWithReserves();
+            // Only the adapter shown now needs the cart's pharmacies, so it replaces any earlier one.
+            RefreshPharmaciesWithReserves = (sender, args) => listRecyclerAdapter.RefreshPharmaciesWithReserves();
 
             // Display may be called from a background continuation, so all view changes go through
             // the UI thread.
@@ -260,7 +261,7 @@ namespace Velrevel.droid.Fragments
             listRecyclerAdapter.SortClick += PharmaciesRecyclerAdapter_SortClick;
             listRecyclerAdapter.FilterClick += PharmaciesRecyclerAdapter_FilterClick;
             
-            RefreshPharmaciesWithReserves += (sender, args) => listRecyclerAdapter.RefreshPharmaciesWithReserves();
+            RefreshPharmaciesWithReserves = (sender, args) => listRecyclerAdapter.RefreshPharmaciesWithReserves();
 
             Activity.RunOnUiThread(new Action(() =>
             {

@@ -96,11 +96,9 @@ namespace Velrevel.droid.Fragments
 
 			SupportMapFragment mapFragment = SupportMapFragment.NewInstance ();
 			ChildFragmentManager.BeginTransaction ().Replace (Resource.Id.googleMap, mapFragment).CommitAllowingStateLoss ();
-			// Requests the map only on first creation. OnMapReady then stores it, so recreated
-			// views reuse it.
-			if (GoogleMap == null) {
-				mapFragment.GetMapAsync (this);
-			}
+			// Each view gets a new map fragment, and so a new map, which OnMapReady stores in
+			// place of any earlier one.
+			mapFragment.GetMapAsync (this);
 
 			return v;
 		}
@@ -225,14 +223,19 @@ namespace Velrevel.droid.Fragments
 							GAService.GetGASInstance().TrackAppException("PA PBV t", ex);
 						}
 					});
-					try
+					// Display runs on the UI thread, so OnCameraIdle cannot read the screens and
+					// markers while they are rebuilt.
+					Activity.RunOnUiThread(() =>
 					{
-						Display(_pharmaciesAndRests);
-					}
-					catch (Exception ex)
-					{
-						GAService.GetGASInstance().TrackAppException("OnMapLoaded Display", ex);
-					}
+						try
+						{
+							Display(_pharmaciesAndRests);
+						}
+						catch (Exception ex)
+						{
+							GAService.GetGASInstance().TrackAppException("OnMapLoaded Display", ex);
+						}
+					});
 					Activity.RunOnUiThread(() =>
 					{
 						try
@@ -409,8 +412,8 @@ namespace Velrevel.droid.Fragments
 					} else {
 						if (zoom > ChangingZoom) {
 							// Above ChangingZoom both big and small markers use price icons at
-							// index 3 or more. Below it, big markers use the plus point and small
-							// markers use the empty point.
+							// index 3 or more. Below it, big markers use the empty point and small
+							// markers use the plus point (MarkerIcons[1], marked S).
 							CameraMove (code, 3, 3);
 						} else {
 							CameraMove (code, 2, 1);

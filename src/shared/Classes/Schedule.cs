@@ -104,8 +104,9 @@ namespace Velrevel.shared.Classes
             DateTime dateTime = DateTime.Now;
             int dayOfWeek = ((int)dateTime.DayOfWeek + 7 - 1) % 7;
 
-            // The To bound is exclusive. A day off (0:00-0:00) therefore never reads as open.
-            return Data.ContainsKey(dayOfWeek) && dateTime.TimeOfDay >= Data[dayOfWeek].From && dateTime.TimeOfDay < Data[dayOfWeek].To;
+            // The To bound is exclusive. A day off (0:00-0:00) therefore never reads as open, and a
+            // round-the-clock day (0:00-23:59) is open in its last minute too.
+            return Data.ContainsKey(dayOfWeek) && dateTime.TimeOfDay >= Data[dayOfWeek].From && (dateTime.TimeOfDay < Data[dayOfWeek].To || Data[dayOfWeek].RoundTheClock());
 	    }
 
 

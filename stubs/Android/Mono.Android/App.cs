@@ -260,6 +260,7 @@ namespace StandIn
         }
 
         internal IEnumerable<FragmentCore> Added => _added;
+        public FragmentCore FindFragmentById(int id) => _added.FindLast(f => f.ContainerId == id);
 
         // A commit runs from the UI queue, as on Android; ExecutePendingTransactions runs it at once.
         internal int Commit(List<Action> ops)

@@ -53,6 +53,12 @@ namespace Velrevel.droid.Classes.Adapters
 
 			public Button Saved { get; private set; }
 
+			/// <summary>
+			/// The handlers of the row's current pharmacy, kept so a rebind can take them off
+			/// before it adds its own.
+			/// </summary>
+			public System.EventHandler CallClick, DirectionsClick, SavedClick;
+
 			#endregion
 
 			public FavoritePharmacyView(View view, Button directions, Button call, Button saved) : base(view)
@@ -137,10 +143,10 @@ namespace Velrevel.droid.Classes.Adapters
 				myHolder.Call.Visibility = ViewStates.Visible;
 				myHolder.PharmacyPhoneNumber.Text = currentPharmacy.PhoneNumber;
 
-				// Handlers are added with += on every bind. A recycled holder therefore collects
-				// one more handler each time, and all of them run together, including handlers for
-				// earlier pharmacies.
-				myHolder.Call.Click += (c, d) =>
+				// A recycled holder is bound again for another pharmacy, so each bind replaces the
+				// handler of the previous one.
+				myHolder.Call.Click -= myHolder.CallClick;
+				myHolder.Call.Click += myHolder.CallClick = (c, d) =>
 				{
 					GAService.GetGASInstance().TrackAppEvent(GAEventCategory.PharmacysPhoneNumberClick,
 					                                         "From favorites");
@@ -154,14 +160,16 @@ namespace Velrevel.droid.Classes.Adapters
 				};
 			}
 
-			myHolder.Directions.Click += (c, d) =>
+			myHolder.Directions.Click -= myHolder.DirectionsClick;
+			myHolder.Directions.Click += myHolder.DirectionsClick = (c, d) =>
 			{
 				LatLng location = currentPharmacy.Location;
 				_context.StartActivity(new Intent(Intent.ActionView, Uri.Parse($"{AndroidUrlBuilder.DirectionsURL(location)}")));
 				GAService.GetGASInstance().TrackAppEvent(GAEventCategory.GoogleDirections, "Favorite Pharmacies");
 			};
 
-			myHolder.Saved.Click += delegate
+			myHolder.Saved.Click -= myHolder.SavedClick;
+			myHolder.Saved.Click += myHolder.SavedClick = delegate
 			{
 				GAService.GetGASInstance().TrackAppEvent(GAEventCategory.AttemptToDeletePharmacy,
 				                                         currentPharmacy.Name);
@@ -190,7 +198,8 @@ namespace Velrevel.droid.Classes.Adapters
 						
 						                                 // Removal goes ahead only after the server request
 						                                 // succeeds. Offline or on failure, the local list
-						                                 // and the saved preferences stay unchanged.
+						                                 // and the saved preferences stay unchanged, and
+						                                 // the user is told.
 						                                 if (_context.IsOnline())
 						                                 {
 							                                 try
@@ -202,11 +211,13 @@ namespace Velrevel.droid.Classes.Adapters
 							                                 {
 								                                 GAService.GetGASInstance().TrackAppException($"Removing Pharmacy {_favoritePharmacies[index].SN}",
 								                                                                              ex);
+								                                 Toast.MakeText(_context, Resource.String.no_internet, ToastLength.Short).Show();
 								                                 return;
 							                                 }
 						                                 }
 						                                 else
 						                                 {
+							                                 Toast.MakeText(_context, Resource.String.no_internet, ToastLength.Short).Show();
 							                                 return;
 						                                 }
 						

@@ -190,6 +190,13 @@ namespace Velrevel.droid.Classes.Adapters
                         // header at 0 and item at 1, RemoveRange(0, 2) empties the section.
                         _mainObjects.RemoveRange(position - 1, 2);
                         NotifyItemRangeRemoved(position - 1, 2);
+                        // The recent-instructions header below becomes the first one, with the
+                        // first header's style.
+                        if (_recentInstructionsCount > 0)
+                        {
+                            _mainObjects[position - 1] = new MainObject(MainObjectType.SectionHeaderDetail, _mainObjects[position - 1].Text);
+                            NotifyItemChanged(position - 1);
+                        }
                     }
                     else
                     {

@@ -328,9 +328,9 @@ namespace Velrevel.droid.Classes.Adapters
                                     ((TextView)medicineLayout.FindViewById<TextView>(Resource.Id.tv_medicine_price_discount)).Visibility = ViewStates.Visible;
                                     break;
 
+                                // Equal prices: no discount, so the label stays hidden.
                                 case 0:
                                     medicinePrice.TextFormatted = (pharmacyRests[i].ReservePrice.ToHtmlString()).FromHtml();
-                                    ((TextView)medicineLayout.FindViewById<TextView>(Resource.Id.tv_medicine_price_discount)).Visibility = ViewStates.Visible;
                                     break;
 
                                 // Reserve price above the plain price: the plain price is shown
@@ -387,9 +387,10 @@ namespace Velrevel.droid.Classes.Adapters
         }
 
         /// <summary>
-        /// Returns false and changes nothing when distance sorting is asked for without a precise
+        /// Returns false and keeps the order when distance sorting is asked for without a precise
         /// location; ChangeAddress is called instead. Only when the sort is applied is the chosen
-        /// sorting recorded.
+        /// sorting recorded. The rows are refreshed either way, so a filter that comes through here
+        /// is shown.
         /// </summary>
         public bool SortBy(PharmaciesSorting sorting, string sortingTitle)
         {
@@ -419,12 +420,10 @@ namespace Velrevel.droid.Classes.Adapters
                     break;
             }
 
-            if (!result)
+            if (result)
             {
-                return false;
+                SetSortingValues(sorting, sortingTitle);
             }
-
-            SetSortingValues(sorting, sortingTitle);
 
             // Runs after every sort, so pharmacies in the cart stay first whatever the chosen
             // order.
@@ -440,13 +439,12 @@ namespace Velrevel.droid.Classes.Adapters
             _restsCount = _pharmaciesAndRests.RestsCount();
             NotifyDataSetChanged();
 
-            return true;
+            return result;
         }
 
         /// <summary>
         /// Filters always start from the full set and then reapply the current sort. If that sort
-        /// is distance-based and no precise location exists, the filtered set keeps its order and
-        /// the view is not refreshed.
+        /// is distance-based and no precise location exists, the filtered set keeps its order.
         /// </summary>
         public void FilterBy(PharmaciesFilter filter, string filterTitle)
         {

@@ -120,7 +120,7 @@ namespace Velrevel.droid.Classes.Adapters
                     break;
 
                 case SearchResultsObject.SearchResultsObjectType.SearchInPharmacies:
-                    (holder as WideButtonRowViewHolder).ButtonHint.TextFormatted = (_context.Resources.GetString(Resource.String.search_in_pharmacies_hint) + " <font color=#F5A623>" + searchResultsObject.Text + "</font>").FromHtml();
+                    (holder as WideButtonRowViewHolder).ButtonHint.TextFormatted = (_context.Resources.GetString(Resource.String.search_in_pharmacies_hint) + " <font color=#F5A623>" + System.Net.WebUtility.HtmlEncode(searchResultsObject.Text) + "</font>").FromHtml();
                     break;
             }
         }

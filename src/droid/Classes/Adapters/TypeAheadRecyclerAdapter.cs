@@ -193,10 +193,14 @@ namespace Velrevel.droid.Classes.Adapters
 			}
 
             // Runs after the await, so the position captured at click time may no longer match if
-            // the list was reloaded meanwhile.
+            // the list was reloaded meanwhile; the row is looked up again and only notified when it
+            // is still there.
             _recents.Remove(recent);
-            _typeAheadObjects.Remove(correspondingObject);
-            NotifyItemRemoved(position);
+            position = _typeAheadObjects.IndexOf(correspondingObject);
+            if (_typeAheadObjects.Remove(correspondingObject))
+            {
+                NotifyItemRemoved(position);
+            }
             
             var editor = pref.Edit();
             // The whole remaining recent list is rewritten under "recentMs", replacing the earlier
