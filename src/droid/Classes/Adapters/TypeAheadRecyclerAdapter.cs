@@ -113,7 +113,7 @@ namespace Velrevel.droid.Classes.Adapters
                     (holder as DefaultViewHolder).Text.Text = item.MedicineItem.MedicineName;
                     break;
                 case TypeAheadObject.TypeAheadObjectType.PharmaciesQuery:
-                    (holder as WideButtonRowViewHolder).ButtonHint.TextFormatted = TExtensions.FromHtml(_context.Resources.GetString(Resource.String.nearest_pharmacies_with) + " <font color=#F5A623>" + item.Text + "</font>");
+                    (holder as WideButtonRowViewHolder).ButtonHint.TextFormatted = TExtensions.FromHtml(_context.Resources.GetString(Resource.String.nearest_pharmacies_with) + " <font color=#F5A623>" + System.Net.WebUtility.HtmlEncode(item.Text) + "</font>");
                     break;
             }
         }
