@@ -333,11 +333,11 @@ namespace Velrevel.shared
 
             if (response.TryGetValue("medicine_items", out o))
             {
-                var h = JsonConvert.DeserializeObject<Dictionary<string, object>>(o.ToString());
+                var hintItem = JsonConvert.DeserializeObject<Dictionary<string, object>>(o.ToString());
 
                 try
                 {
-                    if (h.TryGetValue("n", out o))
+                    if (hintItem.TryGetValue("n", out o))
                     {
                         hint = Convert.ToString(o);
                     }
@@ -593,13 +593,13 @@ namespace Velrevel.shared
                     {
                         var location = JsonConvert.DeserializeObject<Dictionary<string, object>>(o.ToString());
 
-                        if (location.TryGetValue("t", out o) && location.TryGetValue("n", out var o1))
+                        if (location.TryGetValue("t", out o) && location.TryGetValue("n", out var longitude))
                         {
                             try
                             {
                                 // "t" becomes the first LatLng argument (latitude) and "n" the
                                 // second (longitude).
-                                p.Location = new LatLng(JsonConvert.DeserializeObject<double>(o.ToString()), JsonConvert.DeserializeObject<double>(o1.ToString()));
+                                p.Location = new LatLng(JsonConvert.DeserializeObject<double>(o.ToString()), JsonConvert.DeserializeObject<double>(longitude.ToString()));
                             }
                             catch
                             {
@@ -756,11 +756,11 @@ namespace Velrevel.shared
                     {
                         var location = JsonConvert.DeserializeObject<Dictionary<string, object>>(o.ToString());
 
-                        if (location.TryGetValue("t", out o) && location.TryGetValue("n", out var o1))
+                        if (location.TryGetValue("t", out o) && location.TryGetValue("n", out var longitude))
                         {
                             try
                             {
-                                p.Location = new LatLng(JsonConvert.DeserializeObject<double>(o.ToString()), JsonConvert.DeserializeObject<double>(o1.ToString()));
+                                p.Location = new LatLng(JsonConvert.DeserializeObject<double>(o.ToString()), JsonConvert.DeserializeObject<double>(longitude.ToString()));
                             }
                             catch
                             {
@@ -791,9 +791,9 @@ namespace Velrevel.shared
                         continue;
                     }
 
-                    if (lresult.TryGetValue(p.AreaId, out var l))
+                    if (lresult.TryGetValue(p.AreaId, out var areaPharmacies))
                     {
-                        l.Add(p);
+                        areaPharmacies.Add(p);
                     }
                     else
                     {
@@ -814,7 +814,7 @@ namespace Velrevel.shared
         /// and fills nearbyTownNameToInfo with those in other towns. On any deserialization
         /// failure, all three outputs are empty.
         /// </summary>
-        public static Dictionary<Pharmacy, List<Rest>> JsonRestsAndPharmaciesToDictionary(System.Json.JsonValue jsonRests, List<Pharmacy> pharmacies, Region region, out Dictionary<Pharmacy, List<Rest>> pharmaciesAndRestsOfTown, out Dictionary<string, NearbyTownInfo> nearbyTownNameToInfo, Action NoPharmaciesDialog = null)
+        public static Dictionary<Pharmacy, List<Rest>> JsonRestsAndPharmaciesToDictionary(System.Json.JsonValue jsonRests, List<Pharmacy> pharmacies, Region region, out Dictionary<Pharmacy, List<Rest>> pharmaciesAndRestsOfTown, out Dictionary<string, NearbyTownInfo> nearbyTownNameToInfo, Action noPharmaciesDialog = null)
         {
             DefaultResponse deserializeObject;
 
@@ -876,14 +876,14 @@ namespace Velrevel.shared
 
 
             // An error_message key, or an empty goods or rests array, ends the parse early, but
-            // only when the callback runs without throwing. NoPharmaciesDialog defaults to null,
+            // only when the callback runs without throwing. noPharmaciesDialog defaults to null,
             // so calling it with no callback throws. The exception is tracked and parsing then
             // carries on over the lists.
             if (response.TryGetValue("error_message", out o) || goodsJsonList.Count == 0 || restsJsonList.Count == 0)
             {
                 try
                 {
-                    NoPharmaciesDialog();
+                    noPharmaciesDialog();
                     return pharmaciesAndRests;
                 }
                 catch (Exception e)
@@ -900,9 +900,9 @@ namespace Velrevel.shared
 
                     if (goodsJsonList[i].TryGetValue("c", out o) && o != null)
                     {
-                        if (Int32.TryParse(Convert.ToString(o), out var id))
+                        if (Int32.TryParse(Convert.ToString(o), out var code))
                         {
-                            goods.Code = id;
+                            goods.Code = code;
                         }
                         else
                         {
@@ -1197,9 +1197,9 @@ namespace Velrevel.shared
                         {
                             lgroup.Goods = new List<Goods>();
                             
-                            var medicine = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(o.ToString());
+                            var goodsJsonList = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(o.ToString());
                     
-                            for (var j = 0; j < medicine.Count; j++)
+                            for (var j = 0; j < goodsJsonList.Count; j++)
                             {
                                 try
                                 {
@@ -1208,7 +1208,7 @@ namespace Velrevel.shared
                                     // A goods entry without an "id" key is still added with the
                                     // default DosageId. Only an id that cannot be parsed drops the
                                     // entry.
-                                    if (medicine[j].TryGetValue("id", out o))
+                                    if (goodsJsonList[j].TryGetValue("id", out o))
                                     {
                                         if (Int32.TryParse(Convert.ToString(o), out var id))
                                         {
@@ -1220,27 +1220,27 @@ namespace Velrevel.shared
                                         }
                                     }
 
-                                    if (medicine[j].TryGetValue("mid", out o))
+                                    if (goodsJsonList[j].TryGetValue("mid", out o))
                                     {
                                         goods.MedicineId = Convert.ToString(o);
                                     }
 
-                                    if (medicine[j].TryGetValue("mn", out o))
+                                    if (goodsJsonList[j].TryGetValue("mn", out o))
                                     {
                                         goods.MedicineName = Convert.ToString(o);
                                     }
 
-                                    if (medicine[j].TryGetValue("n", out o))
+                                    if (goodsJsonList[j].TryGetValue("n", out o))
                                     {
                                         goods.DosageName = Convert.ToString(o);
                                     }
 
-                                    if (medicine[j].TryGetValue("p", out o))
+                                    if (goodsJsonList[j].TryGetValue("p", out o))
                                     {
                                         goods.DosageProducer = Convert.ToString(o);
                                     }
 
-                                    if (medicine[j].TryGetValue("pr", out o))
+                                    if (goodsJsonList[j].TryGetValue("pr", out o))
                                     {
                                         goods.DosagePrice = new Price(Convert.ToString(o));
                                     }
@@ -1378,9 +1378,7 @@ namespace Velrevel.shared
 
             var response = deserializeObject.Response[0];
 
-            var location = DefaultResponseToRegion(response);
-
-            return location;
+            return DefaultResponseToRegion(response);
         }
 
         public static Region JsonToRegion(System.Json.JsonValue jsonRegion, ref string userAddress)
@@ -1406,11 +1404,11 @@ namespace Velrevel.shared
 
             var response = deserializeObject.Response[0];
 
-            var location = DefaultResponseToRegion(response);
+            var region = DefaultResponseToRegion(response);
 
             userAddress = DefaultResponseToUserAddress(response);
 
-            return location;
+            return region;
         }
 
         /// <summary>
@@ -1439,15 +1437,15 @@ namespace Velrevel.shared
 
             if (response.TryGetValue("x", out o))
             {
-                var s1 = JsonConvert.DeserializeObject<Dictionary<string, object>>(o.ToString());
+                var northeast = JsonConvert.DeserializeObject<Dictionary<string, object>>(o.ToString());
 
-                region.Northeast = new LatLng(JsonConvert.DeserializeObject<double>(s1["t"].ToString()), JsonConvert.DeserializeObject<double>(s1["n"].ToString()));
+                region.Northeast = new LatLng(JsonConvert.DeserializeObject<double>(northeast["t"].ToString()), JsonConvert.DeserializeObject<double>(northeast["n"].ToString()));
             }
 
             if (response.TryGetValue("y", out o))
             {
-                var s2 = JsonConvert.DeserializeObject<Dictionary<string, object>>(o.ToString());
-                region.Southwest = new LatLng(JsonConvert.DeserializeObject<double>(s2["t"].ToString()), JsonConvert.DeserializeObject<double>(s2["n"].ToString()));
+                var southwest = JsonConvert.DeserializeObject<Dictionary<string, object>>(o.ToString());
+                region.Southwest = new LatLng(JsonConvert.DeserializeObject<double>(southwest["t"].ToString()), JsonConvert.DeserializeObject<double>(southwest["n"].ToString()));
             }
 
             if (response.TryGetValue("a_id", out o))
@@ -1544,21 +1542,21 @@ namespace Velrevel.shared
                         // the opposite of the single-region reply.
                         if (townItems[i].TryGetValue("x", out o))
                         {
-                            var x1 = JsonConvert.DeserializeObject<Dictionary<string, object>>(o.ToString());
+                            var southwest = JsonConvert.DeserializeObject<Dictionary<string, object>>(o.ToString());
 
-                            if (x1.TryGetValue("t", out o) && x1.TryGetValue("n", out var x2))
+                            if (southwest.TryGetValue("t", out o) && southwest.TryGetValue("n", out var longitude))
                             {
-                                region.Southwest = new LatLng(JsonConvert.DeserializeObject<double>(o.ToString()), JsonConvert.DeserializeObject<double>(x2.ToString()));
+                                region.Southwest = new LatLng(JsonConvert.DeserializeObject<double>(o.ToString()), JsonConvert.DeserializeObject<double>(longitude.ToString()));
                             }
                         }
 
                         if (townItems[i].TryGetValue("y", out o))
                         {
-                            var x1 = JsonConvert.DeserializeObject<Dictionary<string, object>>(o.ToString());
+                            var northeast = JsonConvert.DeserializeObject<Dictionary<string, object>>(o.ToString());
 
-                            if (x1.TryGetValue("t", out o) && x1.TryGetValue("n", out var x2))
+                            if (northeast.TryGetValue("t", out o) && northeast.TryGetValue("n", out var longitude))
                             {
-                                region.Northeast = new LatLng(JsonConvert.DeserializeObject<double>(o.ToString()), JsonConvert.DeserializeObject<double>(x2.ToString()));
+                                region.Northeast = new LatLng(JsonConvert.DeserializeObject<double>(o.ToString()), JsonConvert.DeserializeObject<double>(longitude.ToString()));
                             }
                         }
 
@@ -1587,7 +1585,7 @@ namespace Velrevel.shared
         /// the precise location. Every field is optional, so an entry with none of them still
         /// yields an empty Region.
         /// </summary>
-        public static string JsonToAddresses(System.Json.JsonValue jsonTypeAheadTowns, out List<Region> addresses)
+        public static string JsonToAddresses(System.Json.JsonValue jsonTypeAheadAddresses, out List<Region> addresses)
         {
             var requestId = String.Empty;
 
@@ -1597,7 +1595,7 @@ namespace Velrevel.shared
 
             try
             {
-                deserializeObject = JsonConvert.DeserializeObject<DefaultResponse>(jsonTypeAheadTowns.ToString());
+                deserializeObject = JsonConvert.DeserializeObject<DefaultResponse>(jsonTypeAheadAddresses.ToString());
                 if (deserializeObject == null)
                 {
                     GAService.GetGASInstance().TrackAppException("Deserialization TypeAheadTowns null", new Exception("Deserialization"));
@@ -1654,11 +1652,11 @@ namespace Velrevel.shared
                         
                         if (addressItems[i].TryGetValue("x", out o))
                         {
-                            var x1 = JsonConvert.DeserializeObject<Dictionary<string, object>>(o.ToString());
+                            var location = JsonConvert.DeserializeObject<Dictionary<string, object>>(o.ToString());
 
-                            if (x1.TryGetValue("t", out o) && x1.TryGetValue("n", out var x2))
+                            if (location.TryGetValue("t", out o) && location.TryGetValue("n", out var longitude))
                             {
-                                region.PreciseLocation = new LatLng(JsonConvert.DeserializeObject<double>(o.ToString()), JsonConvert.DeserializeObject<double>(x2.ToString()));
+                                region.PreciseLocation = new LatLng(JsonConvert.DeserializeObject<double>(o.ToString()), JsonConvert.DeserializeObject<double>(longitude.ToString()));
                             }
                         }
                         
@@ -1740,21 +1738,21 @@ namespace Velrevel.shared
 
                         if (townItems[i].TryGetValue("x", out o))
                         {
-                            var x1 = JsonConvert.DeserializeObject<Dictionary<string, object>>(o.ToString());
+                            var southwest = JsonConvert.DeserializeObject<Dictionary<string, object>>(o.ToString());
 
-                            if (x1.TryGetValue("t", out o) && x1.TryGetValue("n", out var x2))
+                            if (southwest.TryGetValue("t", out o) && southwest.TryGetValue("n", out var longitude))
                             {
-                                region.Southwest = new LatLng(JsonConvert.DeserializeObject<double>(o.ToString()), JsonConvert.DeserializeObject<double>(x2.ToString()));
+                                region.Southwest = new LatLng(JsonConvert.DeserializeObject<double>(o.ToString()), JsonConvert.DeserializeObject<double>(longitude.ToString()));
                             }
                         }
 
                         if (townItems[i].TryGetValue("y", out o))
                         {
-                            var x1 = JsonConvert.DeserializeObject<Dictionary<string, object>>(o.ToString());
+                            var northeast = JsonConvert.DeserializeObject<Dictionary<string, object>>(o.ToString());
 
-                            if (x1.TryGetValue("t", out o) && x1.TryGetValue("n", out var x2))
+                            if (northeast.TryGetValue("t", out o) && northeast.TryGetValue("n", out var longitude))
                             {
-                                region.Northeast = new LatLng(JsonConvert.DeserializeObject<double>(o.ToString()), JsonConvert.DeserializeObject<double>(x2.ToString()));
+                                region.Northeast = new LatLng(JsonConvert.DeserializeObject<double>(o.ToString()), JsonConvert.DeserializeObject<double>(longitude.ToString()));
                             }
                         }
 
@@ -1991,38 +1989,38 @@ namespace Velrevel.shared
 
                         for (var j = 0; j < details.Count; j++)
                         {
-                            var d = new ReserveInfo.Detail();
+                            var detail = new ReserveInfo.Detail();
 
                             // A detail line is added only when all six fields are present and
                             // parse. A missing or bad field drops just that line, not the
                             // reservation.
-                            if (details[j].TryGetValue("InnerCode", out var d1) && Int32.TryParse(Convert.ToString(d1), out var d2))
+                            if (details[j].TryGetValue("InnerCode", out var innerCodeValue) && Int32.TryParse(Convert.ToString(innerCodeValue), out var innerCode))
                             {
-                                d.InnerCode = d2;
+                                detail.InnerCode = innerCode;
 
-                                if (details[j].TryGetValue("Name", out var d8))
+                                if (details[j].TryGetValue("Name", out var name))
                                 {
-                                    d.Name = Convert.ToString(d8);
+                                    detail.Name = Convert.ToString(name);
 
-                                    if (details[j].TryGetValue("Producer", out var d9))
+                                    if (details[j].TryGetValue("Producer", out var producer))
                                     {
-                                        d.Producer = Convert.ToString(d9);
+                                        detail.Producer = Convert.ToString(producer);
 
                                         // The price accepts a comma decimal separator. For
                                         // example, "12,50" becomes 12.5.
-                                        if (details[j].TryGetValue("Price", out var d3) && d3 != null && Double.TryParse(Convert.ToString(d3).ComaToDot(), NumberStyles.Number, CultureInfo.InvariantCulture, out var d4))
+                                        if (details[j].TryGetValue("Price", out var priceValue) && priceValue != null && Double.TryParse(Convert.ToString(priceValue).ComaToDot(), NumberStyles.Number, CultureInfo.InvariantCulture, out var price))
                                         {
-                                            d.PriceValue = d4;
+                                            detail.PriceValue = price;
 
-                                            if (details[j].TryGetValue("Qty", out var d5) && d5 != null && Int32.TryParse(Convert.ToString(d5), out var d6))
+                                            if (details[j].TryGetValue("Qty", out var quantityValue) && quantityValue != null && Int32.TryParse(Convert.ToString(quantityValue), out var quantity))
                                             {
-                                                d.Quantity = d6;
+                                                detail.Quantity = quantity;
 
-                                                if (details[j].TryGetValue("NeedOrder", out var d7) && Boolean.TryParse(Convert.ToString(d7), out var d10))
+                                                if (details[j].TryGetValue("NeedOrder", out var needOrderValue) && Boolean.TryParse(Convert.ToString(needOrderValue), out var needOrder))
                                                 {
-                                                    d.NeedOrder = d10;
+                                                    detail.NeedOrder = needOrder;
 
-                                                    reserveItem.Details.Add(d);
+                                                    reserveItem.Details.Add(detail);
                                                 }
                                             }
                                         }
@@ -2041,9 +2039,9 @@ namespace Velrevel.shared
                         continue;
                     }
 
-                    if (response[i].TryGetValue("Code", out o) && Int32.TryParse(Convert.ToString(o), out var id))
+                    if (response[i].TryGetValue("Code", out o) && Int32.TryParse(Convert.ToString(o), out var code))
                     {
-                        reserveItem.Code = id;
+                        reserveItem.Code = code;
                     }
                     else
                     {
@@ -2154,9 +2152,9 @@ namespace Velrevel.shared
 
                     if (response[i].TryGetValue("s", out o) && o != null)
                     {
-                        if (Int32.TryParse(Convert.ToString(o), out var id2))
+                        if (Int32.TryParse(Convert.ToString(o), out var sn))
                         {
-                            pharmacy.SN = id2;
+                            pharmacy.SN = sn;
                         }
                         else
                         {
@@ -2240,11 +2238,11 @@ namespace Velrevel.shared
                     {
                         var location = JsonConvert.DeserializeObject<Dictionary<string, object>>(o.ToString());
 
-                        if (location.TryGetValue("t", out o) && location.TryGetValue("n", out var o1))
+                        if (location.TryGetValue("t", out o) && location.TryGetValue("n", out var longitude))
                         {
                             try
                             {
-                                pharmacy.Location = new LatLng(JsonConvert.DeserializeObject<double>(o.ToString()), JsonConvert.DeserializeObject<double>(o1.ToString()));
+                                pharmacy.Location = new LatLng(JsonConvert.DeserializeObject<double>(o.ToString()), JsonConvert.DeserializeObject<double>(longitude.ToString()));
                             }
                             catch
                             {
