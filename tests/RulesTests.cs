@@ -114,13 +114,13 @@ namespace Velrevel.Tests
             days[(today + daysAhead) % 7] = hours;
             var s = new Schedule(string.Join(";", days) + ";");
             Assert.False(s.IsOpened());
-            Assert.True(s.CurrentDate().DayOff());
+            Assert.True(s.CurrentDayHours().DayOff());
             Assert.Equal(opensAt, s.WillOpenAt(out var day));
             Assert.Equal((today + daysAhead) % 7, day);
 
             days[today] = "0:00-23:59";
             s = new Schedule(string.Join(";", days) + ";");
-            Assert.Equal("0:00 - 23:59", s.CurrentDate().ToString());
+            Assert.Equal("0:00 - 23:59", s.CurrentDayHours().ToString());
             Assert.False(s.RoundTheClock);
             Assert.True(s.IsOpened());
         }

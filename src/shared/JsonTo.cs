@@ -143,7 +143,7 @@ namespace Velrevel.shared
 
                         if (t.TryGetValue("pn", out o))
                         {
-                            dosage.ProduceName = Convert.ToString(o);
+                            dosage.ProducerName = Convert.ToString(o);
                         }
                         else
                         {

@@ -139,9 +139,9 @@ namespace Velrevel.shared
             {
                 return double.MaxValue;
             }
-            double r = Math.PI / 180;
-            double a = Math.Pow(Math.Sin((to.Latitude - from.Latitude) * r / 2), 2) +
-                       Math.Cos(from.Latitude * r) * Math.Cos(to.Latitude * r) * Math.Pow(Math.Sin((to.Longitude - from.Longitude) * r / 2), 2);
+            double radiansPerDegree = Math.PI / 180;
+            double a = Math.Pow(Math.Sin((to.Latitude - from.Latitude) * radiansPerDegree / 2), 2) +
+                       Math.Cos(from.Latitude * radiansPerDegree) * Math.Cos(to.Latitude * radiansPerDegree) * Math.Pow(Math.Sin((to.Longitude - from.Longitude) * radiansPerDegree / 2), 2);
             return 2 * 6371000 * Math.Asin(Math.Sqrt(a));
         }
 
@@ -218,7 +218,7 @@ namespace Velrevel.shared
             }
             else if (schedule.IsOpened())
             {
-                textView.Text = isOpened + " " + schedule.CurrentDate();
+                textView.Text = isOpened + " " + schedule.CurrentDayHours();
             }
             else
             {
@@ -229,7 +229,7 @@ namespace Velrevel.shared
             }
         }
 
-        public static void SetBagdeCount(this Context context, LayerDrawable icon, int count)
+        public static void SetBadgeCount(this Context context, LayerDrawable icon, int count)
         {
             var badge = icon.FindDrawableByLayerId(Resource.Id.ic_badge) as BadgeDrawable ?? new BadgeDrawable(context);
             badge.SetCount(count);
@@ -268,7 +268,7 @@ namespace Velrevel.shared
             return reserve.Details.Sum(d => d.PriceValue * d.Quantity);
         }
 
-        public static float DpToSp(float value, Context context)
+        public static float SpToPx(float value, Context context)
         {
             return TypedValue.ApplyDimension(ComplexUnitType.Sp, value, context.Resources.DisplayMetrics);
         }

@@ -89,7 +89,7 @@ namespace Velrevel.droid.Activities
                     // not shown.
                     if ((int)Android.OS.Build.VERSION.SdkInt >= 16)
                     {
-                        this.SetBagdeCount((LayerDrawable)_cartBut.Icon, _cartProductsCount);
+                        this.SetBadgeCount((LayerDrawable)_cartBut.Icon, _cartProductsCount);
                     }
                 }
                 catch (System.Exception ex)

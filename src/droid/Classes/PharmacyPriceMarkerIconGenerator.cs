@@ -21,7 +21,7 @@ namespace Velrevel.droid.Classes
             _background = style == 0 ? new Color(ContextCompat.GetColor(context, Resource.Color.colorAccent)) : new Color(unchecked((int)0xFF9E9E9E));
             _textPaint.Color = Color.White;
             _textPaint.AntiAlias = true;
-            _textPaint.TextSize = TExtensions.DpToSp(14f, context);
+            _textPaint.TextSize = TExtensions.SpToPx(14f, context);
             _textPaint.TextAlign = Paint.Align.Center;
         }
 

@@ -21,7 +21,7 @@ namespace Velrevel.shared.Classes
         public string DosageName { get; set; }
         public string DosageName2 { get; set; }
         public string ProducerId { get; set; }
-        public string ProduceName { get; set; }
+        public string ProducerName { get; set; }
     }
     
     public class Goods

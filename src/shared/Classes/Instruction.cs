@@ -78,9 +78,9 @@ namespace Velrevel.shared.Classes
             // comes back in stored order. Entries already in V2 are not checked for duplicates.
             if (oldInstructionsList.Count > 0)
             {
-                foreach (var newInstruction in oldInstructionsList)
+                foreach (var oldInstruction in oldInstructionsList)
                 {
-                    instructionsList.Add((Instruction)newInstruction);
+                    instructionsList.Add((Instruction)oldInstruction);
                 }
 
                 instructionsList = instructionsList.OrderBy(i => i.MedicineTitle).ToList();

@@ -64,23 +64,23 @@ namespace Velrevel.shared.Classes
         /// </summary>
         public Pharmacy(string pharmacyString)
         {
-            var l = pharmacyString.Split(new[] { Separator }, StringSplitOptions.None);
-            SN = System.Int32.Parse(l[0]);
-            Name.Value = l[1];
-            Address.Value = l[2];
-            TownId = l[3];
-            PhoneNumber = l[4];
-            Schedule = l[5];
-            Location = new LatLng(System.Double.Parse(l[6].ComaToDot(), CultureInfo.InvariantCulture), System.Double.Parse(l[7].ComaToDot(), CultureInfo.InvariantCulture));
-            Zoom = System.Int32.Parse(l[8]);
-            AreaId = l[9];
-            try { TownName.Value = l[10]; } catch { TownName.Value = string.Empty; }
-            try { Name.ValueRU = l[11]; } catch { }
-            try { Name.ValueUK = l[12]; } catch { }
-            try { Address.ValueRU = l[13]; } catch { }
-            try { Address.ValueUK = l[14]; } catch { }
-            try { TownName.ValueRU = l[15]; } catch { }
-            try { TownName.ValueUK = l[16]; } catch { }
+            var fields = pharmacyString.Split(new[] { Separator }, StringSplitOptions.None);
+            SN = System.Int32.Parse(fields[0]);
+            Name.Value = fields[1];
+            Address.Value = fields[2];
+            TownId = fields[3];
+            PhoneNumber = fields[4];
+            Schedule = fields[5];
+            Location = new LatLng(System.Double.Parse(fields[6].ComaToDot(), CultureInfo.InvariantCulture), System.Double.Parse(fields[7].ComaToDot(), CultureInfo.InvariantCulture));
+            Zoom = System.Int32.Parse(fields[8]);
+            AreaId = fields[9];
+            try { TownName.Value = fields[10]; } catch { TownName.Value = string.Empty; }
+            try { Name.ValueRU = fields[11]; } catch { }
+            try { Name.ValueUK = fields[12]; } catch { }
+            try { Address.ValueRU = fields[13]; } catch { }
+            try { Address.ValueUK = fields[14]; } catch { }
+            try { TownName.ValueRU = fields[15]; } catch { }
+            try { TownName.ValueUK = fields[16]; } catch { }
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace Velrevel.shared.Classes
         /// <summary>
         /// Defaults to a Price rather than null, so reads need no null check.
         /// </summary>
-        public Price ReservePrice { get; set; } = new Price("-1");
+        public Price ReservePrice { get; set; } = new Price(Price.UnknownValueString);
         public int ReserveQuantity { get; set; }
     }
 }

@@ -84,7 +84,7 @@ namespace Velrevel.shared.Classes
         /// <summary>
         ///     Часы работы для текущего дня недели.
         /// </summary>
-        public DayHours CurrentDate()
+        public DayHours CurrentDayHours()
 	    {
             // Converts .NET Sunday=0 to Monday=0. For example, Sunday (0) gives (0+6)%7 = 6.
             int dayOfWeek = ((int)DateTime.Now.DayOfWeek + 7 - 1) % 7;
@@ -132,8 +132,8 @@ namespace Velrevel.shared.Classes
                 }
                 else
                 {
-                    int learedDay = -1;
-                    DayHours learedDayHours = null;
+                    int nextOpenDay = -1;
+                    DayHours nextOpenDayHours = null;
 
                     // Looks up to six days ahead for the first day that is not a day off. If every
                     // other day is off, it returns an empty string.
@@ -144,16 +144,16 @@ namespace Velrevel.shared.Classes
                         DayHours hours = Data[day];
                         if (!hours.DayOff())
                         {
-                            learedDay = day;
-                            learedDayHours = hours;
+                            nextOpenDay = day;
+                            nextOpenDayHours = hours;
                             break;
                         }
                     }
 
-                    if (learedDay != -1 && learedDayHours != null)
+                    if (nextOpenDay != -1 && nextOpenDayHours != null)
                     {
-                        openingDayIndex = learedDay;
-                        timeOfDay = learedDayHours.From.ToString(@"h\:mm");
+                        openingDayIndex = nextOpenDay;
+                        timeOfDay = nextOpenDayHours.From.ToString(@"h\:mm");
                     }
                 }
             }
@@ -266,19 +266,19 @@ namespace Velrevel.shared.Classes
                         {
                             // Round-the-clock days get no time range, so "Mo-Su" alone means open
                             // 24 hours.
-                            string worksThis24Hours = Data[j].RoundTheClock() ? "" : " " + Data[j].ToString();
+                            string hoursSuffix = Data[j].RoundTheClock() ? "" : " " + Data[j].ToString();
 
                             if (j == 0 && i == 7)
                                 formatedSchedules += string.Format(
-                                    "<meta itemprop=\"openingHours\" content=\"Mo-Su{0}\">", worksThis24Hours);
+                                    "<meta itemprop=\"openingHours\" content=\"Mo-Su{0}\">", hoursSuffix);
                             else if (j != i - 1)
                                 formatedSchedules += string.Format(
                                     "<meta itemprop=\"openingHours\" content=\"{0}-{1}{2}\">",
-                                    Days.TitleShortEn[j], Days.TitleShortEn[i - 1], worksThis24Hours);
+                                    Days.TitleShortEn[j], Days.TitleShortEn[i - 1], hoursSuffix);
                             else
                                 formatedSchedules += string.Format(
                                     "<meta itemprop=\"openingHours\" content=\"{0}{1}\">", Days.TitleShortEn[j],
-                                    worksThis24Hours);
+                                    hoursSuffix);
                         }
 
                         j = i;

@@ -21,18 +21,18 @@ namespace Velrevel.shared.Converters
 
 		public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
 		{
-			var a = JArray.Parse((string)value);
+			var values = JArray.Parse((string)value);
 			return new MedicineItem
 			{
-				MedicineId = (string)a[0],
-				MedicineName = new MultilingualProperty { Value = (string)a[1], ValueRU = (string)a[2], ValueUK = (string)a[3] }
+				MedicineId = (string)values[0],
+				MedicineName = new MultilingualProperty { Value = (string)values[1], ValueRU = (string)values[2], ValueUK = (string)values[3] }
 			};
 		}
 
 		public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
 		{
-			var m = (MedicineItem)value;
-			return new JArray(m.MedicineId, m.MedicineName?.Value, m.MedicineName?.ValueRU, m.MedicineName?.ValueUK).ToString(Formatting.None);
+			var medicineItem = (MedicineItem)value;
+			return new JArray(medicineItem.MedicineId, medicineItem.MedicineName?.Value, medicineItem.MedicineName?.ValueRU, medicineItem.MedicineName?.ValueUK).ToString(Formatting.None);
 		}
 	}
 }

@@ -28,7 +28,7 @@ namespace Velrevel.droid.Classes.Views
 			_textPaint = new Paint();
 			_textPaint.Color = Color.White;
 			_textPaint.SetTypeface(Typeface.DefaultBold);
-			_textPaint.TextSize = TExtensions.DpToSp(9f, context);
+			_textPaint.TextSize = TExtensions.SpToPx(9f, context);
 			_textPaint.AntiAlias = true;
 			_textPaint.TextAlign = Paint.Align.Center;
 		}
