@@ -13,7 +13,7 @@ namespace Velrevel.droid.Activities
     [Activity(ScreenOrientation = ScreenOrientation.Portrait)]
     public class AnaloguesActivity : BaseActivity
     {
-        private AnaloguesFragment AnaloguesFragment;
+        private AnaloguesFragment _analoguesFragment;
 
         /// <summary>
         /// The fragment is added before searching because SearchAsync hands results to it.
@@ -26,9 +26,9 @@ namespace Velrevel.droid.Activities
             SetUpToolbar(Resource.String.analogues);
             // A recreated activity gets its fragment back from the saved state.
             if (savedInstanceState == null)
-                SupportFragmentManager.BeginTransaction().Add(Resource.Id.container, AnaloguesFragment = new AnaloguesFragment()).CommitAllowingStateLoss();
+                SupportFragmentManager.BeginTransaction().Add(Resource.Id.container, _analoguesFragment = new AnaloguesFragment()).CommitAllowingStateLoss();
             else
-                AnaloguesFragment = (AnaloguesFragment)SupportFragmentManager.FindFragmentById(Resource.Id.container);
+                _analoguesFragment = (AnaloguesFragment)SupportFragmentManager.FindFragmentById(Resource.Id.container);
 			await SearchIfNeeded();
         }
 
@@ -51,7 +51,7 @@ namespace Velrevel.droid.Activities
                         jsonResult = await AndroidUrlBuilder.FetchWebRequestAsync(this, builtUrl, null);
                     }
 
-                    AnaloguesFragment.ParseAndDisplay(jsonResult, _medicineHeader);
+                    _analoguesFragment.ParseAndDisplay(jsonResult, _medicineHeader);
                 }
                 catch (System.Net.WebException ex)
                 {

@@ -84,15 +84,15 @@ namespace Velrevel.droid.Activities
                 Android.Support.V7.App.AlertDialog.Builder builder = new Android.Support.V7.App.AlertDialog.Builder(this, Resource.Style.myDialog);
                 builder.SetTitle(Velrevel.droid.Resource.String.StringChooseDosageTitle);
 
-                string[] pickedDosages = new string[_dosages.Count];
+                string[] dosageTitles = new string[_dosages.Count];
                 for (int iIndex = 0; iIndex < _dosages.Count; iIndex++)
                 {
-                    pickedDosages[iIndex] = _dosages[iIndex].DosageTitle;
+                    dosageTitles[iIndex] = _dosages[iIndex].DosageTitle;
                 }
 
                 // _chosenDosage preselects the previous pick; -1 shows the list with nothing
                 // checked.
-                builder.SetSingleChoiceItems(pickedDosages, _chosenDosage, async (o, args) =>
+                builder.SetSingleChoiceItems(dosageTitles, _chosenDosage, async (o, args) =>
                 {
                     _chosenDosage = args.Which;
                     ((Dialog)o).Dismiss();

@@ -38,7 +38,7 @@ namespace Velrevel.droid.Activities
 
             string strLog = string.Empty;
 
-            bool bLessDoThanOnce = false;
+            bool canSetBadge = false;
             if (_menu == null)
             {
                 strLog += "_menu == null";
@@ -76,12 +76,12 @@ namespace Velrevel.droid.Activities
                         }
                         else
                         {
-                            bLessDoThanOnce = true;
+                            canSetBadge = true;
                         }
                     }
                 }
             }
-            if (bLessDoThanOnce)
+            if (canSetBadge)
             {
                 try
                 {

@@ -16,7 +16,7 @@ namespace Velrevel.droid.Activities
     [Activity(ScreenOrientation = ScreenOrientation.Portrait)]
     public class InstructionActivity : BaseActivity
     {
-        private InstructionFragment InstructionFragment;
+        private InstructionFragment _instructionFragment;
         
         protected override async void OnCreate(Bundle savedInstanceState)
         {
@@ -29,10 +29,10 @@ namespace Velrevel.droid.Activities
             // saved state.
             if (savedInstanceState == null)
                 SupportFragmentManager.BeginTransaction()
-                    .Add(Resource.Id.placeForFragment, InstructionFragment = new InstructionFragment())
+                    .Add(Resource.Id.placeForFragment, _instructionFragment = new InstructionFragment())
                     .CommitAllowingStateLoss();
             else
-                InstructionFragment = (InstructionFragment)SupportFragmentManager.FindFragmentById(Resource.Id.placeForFragment);
+                _instructionFragment = (InstructionFragment)SupportFragmentManager.FindFragmentById(Resource.Id.placeForFragment);
 
             await SearchIfNeeded();
         }
@@ -57,7 +57,7 @@ namespace Velrevel.droid.Activities
                     {
                         result = await AndroidUrlBuilder.FetchWebRequestAsync(this, url, null);
                     }
-                    InstructionFragment.ParseAndDisplay(result, _medicineHeader);
+                    _instructionFragment.ParseAndDisplay(result, _medicineHeader);
                 }
                 catch (System.Net.WebException wex)
                 {

@@ -32,7 +32,7 @@ namespace Velrevel.droid.Activities
         private EditText _emailEditText;
         private EditText _password;
 
-        private TextInputLayout _eilRemindDialog; //remind dialog
+        private TextInputLayout _remindDialogEmailLayout;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -443,8 +443,8 @@ namespace Velrevel.droid.Activities
         private void ShowError(AlertDialog remindPasswordDialog, EditText emailEditText, string errorMessage)
         {
             // Kept in a field so that the TextChanged handler can clear the error.
-            _eilRemindDialog = remindPasswordDialog.FindViewById<TextInputLayout>(Resource.Id.remindDialogWrapper);
-            _eilRemindDialog.Error = errorMessage;
+            _remindDialogEmailLayout = remindPasswordDialog.FindViewById<TextInputLayout>(Resource.Id.remindDialogWrapper);
+            _remindDialogEmailLayout.Error = errorMessage;
 
             // Removing the handler before adding it keeps it attached only once when errors come
             // in a row.
@@ -454,9 +454,9 @@ namespace Velrevel.droid.Activities
 
         private void EmailEditTextRemindDialog_TextChanged(object sender, Android.Text.TextChangedEventArgs e)
         {
-            if (_eilRemindDialog != null)
+            if (_remindDialogEmailLayout != null)
             {
-                _eilRemindDialog.Error = null;
+                _remindDialogEmailLayout.Error = null;
             }
 
             if (sender is EditText editText)

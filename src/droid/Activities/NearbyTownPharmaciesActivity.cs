@@ -49,15 +49,15 @@ namespace Velrevel.droid.Activities
             _medicineHeader = Intent.Extras.GetString("MedicineHeader");
             _dosageTitle = Intent.Extras.GetString("DosageTitle");
             _dosagesCount = Intent.Extras.GetInt("DosagesCount");
-            string jso = Intent.Extras.GetString("Region");
-            if (!string.IsNullOrWhiteSpace(jso))
+            string json = Intent.Extras.GetString("Region");
+            if (!string.IsNullOrWhiteSpace(json))
             {
-                _region = JsonConvert.DeserializeObject<Region>(jso);
+                _region = JsonConvert.DeserializeObject<Region>(json);
             }
-            jso = Intent.Extras.GetString("NearbyTownInfo");
-            if (!string.IsNullOrWhiteSpace(jso))
+            json = Intent.Extras.GetString("NearbyTownInfo");
+            if (!string.IsNullOrWhiteSpace(json))
             {
-                _nearbyTownInfo = JsonConvert.DeserializeObject<NearbyTownInfo>(jso);
+                _nearbyTownInfo = JsonConvert.DeserializeObject<NearbyTownInfo>(json);
             }
             // _nearbyTownInfo is dereferenced without a null check, so the "NearbyTownInfo" extra
             // must be present.

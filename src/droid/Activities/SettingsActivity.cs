@@ -128,9 +128,9 @@ namespace Velrevel.droid.Activities
 					// Either position is stored in "autoupdateLocation"; turning the switch on
 					// also needs location services.
 					if (!_preferenceFragment.AutoupdateLocationPref.Checked || this.AreLocationServicesEnabled()) {
-						var e = Application.Context.GetSharedPreferences("restoreState", FileCreationMode.Private).Edit();
-						e.PutBoolean("autoupdateLocation", _preferenceFragment.AutoupdateLocationPref.Checked);
-						e.Apply();
+						var autoupdateLocationEditor = Application.Context.GetSharedPreferences("restoreState", FileCreationMode.Private).Edit();
+						autoupdateLocationEditor.PutBoolean("autoupdateLocation", _preferenceFragment.AutoupdateLocationPref.Checked);
+						autoupdateLocationEditor.Apply();
 						_preferenceFragment.AutoupdateLocationPref.Summary = (_preferenceFragment.AutoupdateLocationPref.Checked ? Resources.GetString(Resource.String.onStatus) : Resources.GetString(Resource.String.offStatus));
 					} else {
 						// If location services are off, the switch is reset. That fires this
@@ -140,18 +140,18 @@ namespace Velrevel.droid.Activities
 					}
 				break;
                 case "saveLastList":
-                    var e100 = Application.Context.GetSharedPreferences("restoreState", FileCreationMode.Private).Edit();
+                    var saveLastEditor = Application.Context.GetSharedPreferences("restoreState", FileCreationMode.Private).Edit();
                     // Each list value must parse as an integer, or int.Parse throws here.
-                    e100.PutInt("saveLast", int.Parse(_preferenceFragment.SaveLastPref.Value));
-                    e100.Apply();
+                    saveLastEditor.PutInt("saveLast", int.Parse(_preferenceFragment.SaveLastPref.Value));
+                    saveLastEditor.Apply();
                     _preferenceFragment.SaveLastPref.Summary = _preferenceFragment.SaveLastPref.Entry;
                     GAService.GetGASInstance().TrackAppEvent(shared.GAEventCategory.SaveLast, _preferenceFragment.SaveLastPref.Value);
                 break;
 				case "pharmacyViewSwitch":
 					var state = _preferenceFragment.PharmaciesViewPref.Checked ? "map" : "list";
-					var e1002 = Application.Context.GetSharedPreferences("restoreState", FileCreationMode.Private).Edit();
-					e1002.PutString("pharmaciesViewType", state);
-					e1002.Apply();
+					var pharmaciesViewTypeEditor = Application.Context.GetSharedPreferences("restoreState", FileCreationMode.Private).Edit();
+					pharmaciesViewTypeEditor.PutString("pharmaciesViewType", state);
+					pharmaciesViewTypeEditor.Apply();
 					_preferenceFragment.PharmaciesViewPref.Summary = _preferenceFragment.PharmaciesViewPref.Checked ? Resources.GetString(Resource.String.mapView) : Resources.GetString(Resource.String.listView);
 					GAService.GetGASInstance().TrackAppEvent(shared.GAEventCategory.PharmaciesViewType, state);
 				break;

@@ -32,12 +32,12 @@ namespace Velrevel.droid.Activities
 				// installed, and the catch chain relies on that.
 				try
 				{
-					var waIntent = new Intent(Intent.ActionSend);
-					waIntent.SetPackage("org.telegram.messenger");
-					waIntent.SetType("text/plain");
+					var shareIntent = new Intent(Intent.ActionSend);
+					shareIntent.SetPackage("org.telegram.messenger");
+					shareIntent.SetType("text/plain");
 					var text = Resources.GetString(Resource.String.app_link);
-					waIntent.PutExtra(Intent.ExtraText, text);
-					StartActivity(waIntent);
+					shareIntent.PutExtra(Intent.ExtraText, text);
+					StartActivity(shareIntent);
 					Classes.GAService.GetGASInstance().TrackAppEvent(shared.GAEventCategory.Share, "telegram");
 				}
 				catch
@@ -46,12 +46,12 @@ namespace Velrevel.droid.Activities
 					// tried before the chooser.
 					try
 					{
-						var waIntent = new Intent(Intent.ActionSend);
-						waIntent.SetPackage("org.thunderdog.challegram");
-						waIntent.SetType("text/plain");
+						var shareIntent = new Intent(Intent.ActionSend);
+						shareIntent.SetPackage("org.thunderdog.challegram");
+						shareIntent.SetType("text/plain");
 						var text = Resources.GetString(Resource.String.app_link);
-						waIntent.PutExtra(Intent.ExtraText, text);
-						StartActivity(waIntent);
+						shareIntent.PutExtra(Intent.ExtraText, text);
+						StartActivity(shareIntent);
 						Classes.GAService.GetGASInstance().TrackAppEvent(shared.GAEventCategory.Share, "telegram X");
 					}
 					catch
@@ -64,14 +64,14 @@ namespace Velrevel.droid.Activities
 			{
 				try
 				{
-					var waIntent = new Intent(Intent.ActionSend);
-					waIntent.SetPackage("com.facebook.katana");
-					waIntent.SetType("text/plain");
+					var shareIntent = new Intent(Intent.ActionSend);
+					shareIntent.SetPackage("com.facebook.katana");
+					shareIntent.SetType("text/plain");
 					// Facebook gets the store link, not app_link, unlike Telegram, Viber and the
 					// chooser.
 					var text = Resources.GetString(Resource.String.play_market_link);
-					waIntent.PutExtra(Intent.ExtraText, text);
-					StartActivity(waIntent);
+					shareIntent.PutExtra(Intent.ExtraText, text);
+					StartActivity(shareIntent);
 					Classes.GAService.GetGASInstance().TrackAppEvent(shared.GAEventCategory.Share, "fb");
 				}
 				catch
@@ -93,12 +93,12 @@ namespace Velrevel.droid.Activities
 			{
 				try
 				{
-					var waIntent = new Intent(Intent.ActionSend);
-					waIntent.SetPackage("com.viber.voip");
-					waIntent.SetType("text/plain");
+					var shareIntent = new Intent(Intent.ActionSend);
+					shareIntent.SetPackage("com.viber.voip");
+					shareIntent.SetType("text/plain");
 					var text = Resources.GetString(Resource.String.app_link);
-					waIntent.PutExtra(Intent.ExtraText, text);
-					StartActivity(waIntent);
+					shareIntent.PutExtra(Intent.ExtraText, text);
+					StartActivity(shareIntent);
 					Classes.GAService.GetGASInstance().TrackAppEvent(shared.GAEventCategory.Share, "viber");
 				}
 				catch
@@ -139,12 +139,12 @@ namespace Velrevel.droid.Activities
 		{
 			try
 			{
-				var waIntent = new Intent(Intent.ActionSend);
-				waIntent.SetType("text/plain");
+				var shareIntent = new Intent(Intent.ActionSend);
+				shareIntent.SetType("text/plain");
 				var text = Resources.GetString(Resource.String.app_link);
-				waIntent.PutExtra(Intent.ExtraText, text);
+				shareIntent.PutExtra(Intent.ExtraText, text);
 				// A chooser is used so the user picks among every app that handles text/plain.
-				StartActivity(Intent.CreateChooser(waIntent, Resources.GetString(Resource.String.other_apps)));
+				StartActivity(Intent.CreateChooser(shareIntent, Resources.GetString(Resource.String.other_apps)));
 				Classes.GAService.GetGASInstance().TrackAppEvent(shared.GAEventCategory.Share, "choose app");
 			}
 			catch(Exception ex)
