@@ -69,7 +69,7 @@ namespace Velrevel.droid.Classes.Adapters
 			// each row gets.
 			switch (viewType)
 			{
-				case 0:
+				case (int)AnaloguesObject.AnaloguesObjectType.MedicineHeader:
 					{
 						View view = LayoutInflater.From(parent.Context).
 						                          Inflate(Resource.Layout.holder_default, parent, false);
@@ -78,7 +78,7 @@ namespace Velrevel.droid.Classes.Adapters
 
 						return new DefaultViewHolder(view) { Text = text };
 					}
-				case 1:
+				case (int)AnaloguesObject.AnaloguesObjectType.SectionHeader:
 					{
 						View view = LayoutInflater.From(parent.Context).
 						                          Inflate(Resource.Layout.holder_blue_background_header, parent, false);
@@ -89,7 +89,7 @@ namespace Velrevel.droid.Classes.Adapters
 					}
 				// Any unknown type falls back to the goods layout, which is the only holder that
 				// responds to clicks.
-				case 2:
+				case (int)AnaloguesObject.AnaloguesObjectType.Goods:
 				default:
 					{
 						var view = LayoutInflater.From(parent.Context).

@@ -32,7 +32,7 @@ namespace Velrevel.droid.Classes.Adapters
 		{
 			switch (viewType)
 			{
-				case 0:
+				case (int)AreasTownsObject.AreasTownsObjectType.SectionHeader:
 					{
 						View view = LayoutInflater.From(parent.Context).
 						                          Inflate(Resource.Layout.holder_blue_background_header, parent, false);
@@ -43,7 +43,7 @@ namespace Velrevel.droid.Classes.Adapters
 						// one is reached.
 						return new DefaultViewHolder(view) { Text = text };
 					}
-				case 1:
+				case (int)AreasTownsObject.AreasTownsObjectType.Town:
 				default:
 					{
 						View view = LayoutInflater.From(parent.Context).
@@ -121,11 +121,11 @@ namespace Velrevel.droid.Classes.Adapters
 
 		void OnItemClick(int position)
 		{
-			var towmObject = _areasTownsObjects[position];
+			var areasTownsObject = _areasTownsObjects[position];
 
-			if (towmObject.Type == AreasTownsObject.AreasTownsObjectType.Town)
+			if (areasTownsObject.Type == AreasTownsObject.AreasTownsObjectType.Town)
 			{
-				ItemClick?.Invoke(this, towmObject.Region);
+				ItemClick?.Invoke(this, areasTownsObject.Region);
 			}
 		}
 

@@ -116,9 +116,9 @@ namespace Velrevel.droid.Classes.Adapters
         #region Filling ViewHolders
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
         {
-            int s = GetItemViewType(position);
+            int viewType = GetItemViewType(position);
 
-            switch (s)
+            switch (viewType)
             {
                 case (int)CustomRowType.Header:
                     var listHeaderViewHolder = holder as ListHeaderViewHolder;
@@ -263,8 +263,7 @@ namespace Velrevel.droid.Classes.Adapters
                 case 1:
                     return (int)CustomRowType.Hint;
                 default:
-                    int pharmacyPosition = position;
-                    if (pharmacyPosition >= PharmaciesAndRestsHeaderRowsCount && pharmacyPosition <
+                    if (position >= PharmaciesAndRestsHeaderRowsCount && position <
                         PharmaciesAndRestsHeaderRowsCount + PharmaciesCount)
                     {
                         return (int)CustomRowType.Pharmacy;
@@ -322,7 +321,7 @@ namespace Velrevel.droid.Classes.Adapters
         /// </summary>
         private int NearbyTownPosition(int position)
         {
-            return PharmacyPosition(position) - PharmaciesCount - 1;
+            return PharmacyPosition(position) - PharmaciesCount - NearbyTownsHeaderRowsCount;
         }
     }
 }

@@ -52,7 +52,7 @@ namespace Velrevel.droid.Classes.Adapters
         {
             // Every row has the same type. The layout resource id is returned as the type, which
             // is any consistent int.
-            return (int)Resource.Layout.medicine_in_search_smg_view;
+            return Resource.Layout.medicine_in_search_smg_view;
         }
     }
 }

@@ -176,15 +176,15 @@ namespace Velrevel.droid.Classes.Adapters
 
 				try
 				{
-					var saveListDialog = new AlertDialog.Builder(_context);
-					saveListDialog.SetIconAttribute(Android.Resource.Attribute.AlertDialogIcon);
-					saveListDialog.SetTitle(Resource.String.notify);
-					saveListDialog.SetMessage(Resource.String.notifyRemovePharmacyFromFavorites);
+					var removeDialog = new AlertDialog.Builder(_context);
+					removeDialog.SetIconAttribute(Android.Resource.Attribute.AlertDialogIcon);
+					removeDialog.SetTitle(Resource.String.notify);
+					removeDialog.SetMessage(Resource.String.notifyRemovePharmacyFromFavorites);
 
-					saveListDialog.SetNegativeButton(
+					removeDialog.SetNegativeButton(
 						_context.Resources.GetString(Resource.String.cancel), delegate {});
 
-					saveListDialog.SetPositiveButton("OK",
+					removeDialog.SetPositiveButton("OK",
 					                                 async delegate
 					                                 {
 						                                 // The index is looked up when the user confirms, not
@@ -240,7 +240,7 @@ namespace Velrevel.droid.Classes.Adapters
 														 GAService.GetGASInstance().TrackAppEvent(GAEventCategory.DeletePharmacy,
 																								  currentPharmacy.Name);
 					                                 });
-					saveListDialog.Show();
+					removeDialog.Show();
 				}
 				catch (System.Exception ex)
 				{

@@ -85,23 +85,23 @@ namespace Velrevel.droid.Classes.Adapters
                     var headerDetail2 = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.listitem_section_header_detail2, parent, false);
                     return new DefaultViewHolder(headerDetail2) { Text = headerDetail2.FindViewById<TextView>(Resource.Id.text) };
                 case (int)MainObjectType.SectionFooter:
-                    var view5 = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.listitem_section_footer, parent, false);
-                    return new DefaultViewHolder(view5) { Text = view5.FindViewById<TextView>(Resource.Id.text) };
+                    var footerView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.listitem_section_footer, parent, false);
+                    return new DefaultViewHolder(footerView) { Text = footerView.FindViewById<TextView>(Resource.Id.text) };
                 case (int)MainObjectType.SavedMedicineItem:
-                    var view6 = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.favoriteslistitem_medicine, parent, false);
-                    var removeButton6 = view6.FindViewById<ImageButton>(Resource.Id.remove_button);
-                    return new RemovableViewHolder(view6, OnItemClick, removeButton6, OnRemoveButtonClick)
-                    { Text = view6.FindViewById<TextView>(Resource.Id.text) };
+                    var savedMedicineView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.favoriteslistitem_medicine, parent, false);
+                    var savedMedicineRemoveButton = savedMedicineView.FindViewById<ImageButton>(Resource.Id.remove_button);
+                    return new RemovableViewHolder(savedMedicineView, OnItemClick, savedMedicineRemoveButton, OnRemoveButtonClick)
+                    { Text = savedMedicineView.FindViewById<TextView>(Resource.Id.text) };
                 // Unknown view types fall through to the recent-instruction layout, so any new
                 // MainObjectType needs its own case here.
                 case (int)MainObjectType.RecentInstruction:
                 default:
-                    var view7 = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.favoriteslistitem_instruction, parent, false);
-                    var removeButton7 = view7.FindViewById<ImageButton>(Resource.Id.remove_button);
-                    return new RemovableDetailViewHolder(view7, OnItemClick, removeButton7, OnRemoveButtonClick)
+                    var recentInstructionView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.favoriteslistitem_instruction, parent, false);
+                    var recentInstructionRemoveButton = recentInstructionView.FindViewById<ImageButton>(Resource.Id.remove_button);
+                    return new RemovableDetailViewHolder(recentInstructionView, OnItemClick, recentInstructionRemoveButton, OnRemoveButtonClick)
                     {
-                        Text = view7.FindViewById<TextView>(Resource.Id.text),
-                        Detail = view7.FindViewById<TextView>(Resource.Id.text2)
+                        Text = recentInstructionView.FindViewById<TextView>(Resource.Id.text),
+                        Detail = recentInstructionView.FindViewById<TextView>(Resource.Id.text2)
                     };
             }
         }
@@ -109,8 +109,7 @@ namespace Velrevel.droid.Classes.Adapters
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
         {
             var mainObj = _mainObjects[position];
-            var type = mainObj.Type;
-            switch (type)
+            switch (mainObj.Type)
             {
                 case MainObjectType.SectionHeaderDetail:
                 case MainObjectType.SectionHeaderDetail2:

@@ -26,7 +26,7 @@ namespace Velrevel.droid.Classes.Adapters
         {
             switch (viewType)
             {
-                case 2:
+                case (int)PharmaciesListViewType.ListHeader:
                     var view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.pharmancieslistitem_nearby, parent, false);
                     return new NearbyListHeaderViewHolder(view)
                     {
@@ -45,7 +45,7 @@ namespace Velrevel.droid.Classes.Adapters
             var viewType = GetItemViewType(position);
             switch (viewType)
             {
-                case 2:
+                case (int)PharmaciesListViewType.ListHeader:
                     var listHeaderHolder = holder as NearbyListHeaderViewHolder;
                     // Builds text like "5 <rests word> <in pharmacies> 3 <pharmacies word>",
                     // choosing word forms by each count's declension.
@@ -102,21 +102,21 @@ namespace Velrevel.droid.Classes.Adapters
         /// Header and the row at position 1 appear only when there is at least one pharmacy; e.g. 3
         /// pharmacies give 2 + 3 = 5 rows, none give 0.
         /// </summary>
-        public override int ItemCount => _pharmaciesAndRestsActual.Count > 0 ? 2 + PharmaciesCount : 0;
+        public override int ItemCount => _pharmaciesAndRestsActual.Count > 0 ? HeaderRowsCount + PharmaciesCount : 0;
 
         public override int GetItemViewType(int position)
         {
             switch (position)
             {
                 case 0:
-                    return 2;
+                    return (int)PharmaciesListViewType.ListHeader;
                 case 1:
-                    return 0;
+                    return (int)PharmaciesListViewType.SortAndFilter;
                 default:
-                    var firstPharmacyPosition = 2;
+                    var firstPharmacyPosition = HeaderRowsCount;
                     if (position >= firstPharmacyPosition && position < firstPharmacyPosition + PharmaciesCount)
                     {
-                        return 1;
+                        return (int)PharmaciesListViewType.PharmacyAndRests;
                     }
 
                     // Positions past the pharmacy rows get -1, which this class leaves to the base

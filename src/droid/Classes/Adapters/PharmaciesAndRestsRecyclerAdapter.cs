@@ -325,7 +325,7 @@ namespace Velrevel.droid.Classes.Adapters
                                 case 1:
                                     isAnyWithDiscount = true;
                                     medicinePrice.TextFormatted = (pharmacyRests[i].ReservePrice.ToHtmlStringAfter(from)).FromHtml();
-                                    ((TextView)medicineLayout.FindViewById<TextView>(Resource.Id.tv_medicine_price_discount)).Visibility = ViewStates.Visible;
+                                    medicineLayout.FindViewById<TextView>(Resource.Id.tv_medicine_price_discount).Visibility = ViewStates.Visible;
                                     break;
 
                                 // Equal prices: no discount, so the label stays hidden.
@@ -362,7 +362,7 @@ namespace Velrevel.droid.Classes.Adapters
                     else
                     {
                         pharmacyAndRestsView.Buy.Visibility = ViewStates.Visible;
-                        ((Button)pharmacyAndRestsView.Buy).Text = isAnyWithDiscount ? buyWithDiscount : buy;
+                        pharmacyAndRestsView.Buy.Text = isAnyWithDiscount ? buyWithDiscount : buy;
                     }
 
                     break;

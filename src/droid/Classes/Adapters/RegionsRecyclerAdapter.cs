@@ -29,10 +29,10 @@ namespace Velrevel.droid.Classes.Adapters
         #region Creating ViewHolders
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            View removableView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.MedicinesInPharmacyItem, parent, false);
-            TextView text = removableView.FindViewById<TextView>(Resource.Id.medicine_name);
+            View view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.MedicinesInPharmacyItem, parent, false);
+            TextView text = view.FindViewById<TextView>(Resource.Id.medicine_name);
 
-            return new DefaultViewHolder(removableView, OnItemClick) { Text = text };
+            return new DefaultViewHolder(view, OnItemClick) { Text = text };
         }
         #endregion
 

@@ -115,16 +115,16 @@ namespace Velrevel.droid.Classes.Adapters
 
                     reserveView.ReserveDate.Text = string.Format("{0} {1:dd.MM.yyyy HH:mm}", _context.Resources.GetString(Resource.String.DrugsReserve_ReserveDate_Label), reserve.ReserveDate);
 
-                    var repicteAlanizStatus = "";
+                    var statusText = "";
                     // Statuses missing from StatusMap hide the progress view and clear the text,
                     // so a reused holder never keeps an old status.
-                    if (reserve.StatusMap.TryGetValue(reserve.UserStatus, out repicteAlanizStatus))
+                    if (reserve.StatusMap.TryGetValue(reserve.UserStatus, out statusText))
                     {
                         reserveView.ReserveStatusView.SetStatus(
                             reserve.StatusMap.Keys.ToArray(),
                             reserve.UserStatus);
                         reserveView.ReserveStatusView.Visibility = ViewStates.Visible;
-                        reserveView.ReserveStatus.Text = repicteAlanizStatus;
+                        reserveView.ReserveStatus.Text = statusText;
                     }
                     else
                     {

@@ -91,10 +91,10 @@ namespace Velrevel.droid.Classes.Adapters
                 // to a medicine row with a click handler.
                 default:
                 case SearchResultsObject.SearchResultsObjectType.Medicine:
-                    View viewMedicecine = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.medicine_in_search_smg_view, parent, false);
-                    TextView textViewMedicine = viewMedicecine.FindViewById<TextView>(Resource.Id.medicine_in_search_smg_view_text);
+                    View viewMedicine = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.medicine_in_search_smg_view, parent, false);
+                    TextView textViewMedicine = viewMedicine.FindViewById<TextView>(Resource.Id.medicine_in_search_smg_view_text);
 
-                    return new DefaultViewHolder(viewMedicecine, OnMedicineItemClick) { Text = textViewMedicine };
+                    return new DefaultViewHolder(viewMedicine, OnMedicineItemClick) { Text = textViewMedicine };
 
                 case SearchResultsObject.SearchResultsObjectType.SearchInPharmacies:
                     View viewSearchInPharmacies = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.search_in_pharmacies_row_view, parent, false);

@@ -239,22 +239,22 @@ namespace Velrevel.droid.Classes.Adapters
         /// </summary>
         public void LoadSuggestions(List<MedicineItem> foundRecents, List<MedicineItem> suggestions, string pharmaciesQuery)
         {
-            List<MedicineItem> l1 = new List<MedicineItem>(foundRecents);
-            List<MedicineItem> l2 = new List<MedicineItem>(suggestions);
-            List<TypeAheadObject> mcl = new List<TypeAheadObject>();
+            List<MedicineItem> foundRecentsCopy = new List<MedicineItem>(foundRecents);
+            List<MedicineItem> suggestionsCopy = new List<MedicineItem>(suggestions);
+            List<TypeAheadObject> typeAheadObjects = new List<TypeAheadObject>();
 
-            for (int i = 0; i < l1.Count; i++)
+            for (int i = 0; i < foundRecentsCopy.Count; i++)
             {
-                mcl.Add(new TypeAheadObject(TypeAheadObject.TypeAheadObjectType.FoundRecentMedicineItem, l1[i]));
+                typeAheadObjects.Add(new TypeAheadObject(TypeAheadObject.TypeAheadObjectType.FoundRecentMedicineItem, foundRecentsCopy[i]));
             }
 
-            for (int i = 0; i < l2.Count; i++)
+            for (int i = 0; i < suggestionsCopy.Count; i++)
             {
-                mcl.Add(new TypeAheadObject(TypeAheadObject.TypeAheadObjectType.SuggestedMedicineItem, l2[i]));
+                typeAheadObjects.Add(new TypeAheadObject(TypeAheadObject.TypeAheadObjectType.SuggestedMedicineItem, suggestionsCopy[i]));
             }
 
-            mcl.Add(new TypeAheadObject(TypeAheadObject.TypeAheadObjectType.PharmaciesQuery, pharmaciesQuery));
-            _typeAheadObjects = new List<TypeAheadObject>(mcl);
+            typeAheadObjects.Add(new TypeAheadObject(TypeAheadObject.TypeAheadObjectType.PharmaciesQuery, pharmaciesQuery));
+            _typeAheadObjects = new List<TypeAheadObject>(typeAheadObjects);
         }
 
         public void LoadHintAndPharmaciesQuery(string hint, string pharmaciesQuery)
