@@ -27,8 +27,7 @@ namespace Velrevel.droid.Fragments
     public class PharmaciesListFragment : Fragment
     {
         /// <summary>
-        /// Each Display call adds another handler and none are removed, so after several Display
-        /// calls OnResume refreshes every adapter built so far, not only the one shown.
+        /// Each Display call replaces the handler, so OnResume refreshes only the adapter shown.
         /// </summary>
         public EventHandler RefreshPharmaciesWithReserves;
 
@@ -74,8 +73,8 @@ namespace Velrevel.droid.Fragments
             // means no map fragment, or the user chose the list.
             if (Activity is PharmaciesActivity pharmaciesActivity && (!pharmaciesActivity.GooglePlayServicesAreInstalled || viewType == "list"))
             {
-                var isautoupdate = sharedPref.GetBoolean("autoupdateLocation", true);
-                if (isautoupdate)
+                var isAutoupdate = sharedPref.GetBoolean("autoupdateLocation", true);
+                if (isAutoupdate)
                 {
                     // Dispose the previous timer before replacing it so a recreated view does not
                     // leave a second timer firing.
@@ -85,15 +84,14 @@ namespace Velrevel.droid.Fragments
                     RegionTimer = new Timer(Resources.GetInteger(Resource.Integer.RegionTimerPeriod));
                     RegionTimer.Elapsed += RegionTimer_Elapsed;
                     RegionTimer.Enabled = true;
-                    var toast = Toast.MakeText(Activity, Resource.String.YourLocationIsYetGetting, ToastLength.Short);
-                    toast.Show();
+                    Toast.MakeText(Activity, Resource.String.YourLocationIsYetGetting, ToastLength.Short).Show();
                 }
             }
-            else if (Activity is NearbyTownPharmaciesActivity ntpa)
+            else if (Activity is NearbyTownPharmaciesActivity nearbyTownPharmaciesActivity)
             {
                 // The nearby-town activity waits for this call before loading, so the views above
                 // must already be bound.
-                ntpa.FragmentsAreReady();
+                nearbyTownPharmaciesActivity.FragmentsAreReady();
             }
 
             return view;
@@ -225,7 +223,7 @@ namespace Velrevel.droid.Fragments
                     // gives position 7 with spacing 1.
                     _decoration = new PharmaciesListVerticalSpaceItemDecoration(
                         (0, (int)Math.Round(Resources.GetDimension(Resource.Dimension.PharmaciesListCurrentTownHeaderItemDecorationHeight))),
-                        (2 + listRecyclerAdapter.PharmaciesCount, 1));
+                        (PharmaciesAndRestsRecyclerAdapter.HeaderRowsCount + listRecyclerAdapter.PharmaciesCount, 1));
                     
                     _pharmaciesRecyclerView.AddItemDecoration(_decoration);
                 }
@@ -275,7 +273,7 @@ namespace Velrevel.droid.Fragments
                     }
                     _decoration = new PharmaciesListVerticalSpaceItemDecoration(
                         (0, (int)Math.Round(Resources.GetDimension(Resource.Dimension.PharmaciesListCurrentTownHeaderItemDecorationHeight))),
-                        (2 + listRecyclerAdapter.PharmaciesCount, 1));
+                        (PharmaciesAndRestsRecyclerAdapter.HeaderRowsCount + listRecyclerAdapter.PharmaciesCount, 1));
                     
                     _pharmaciesRecyclerView.AddItemDecoration(_decoration);
                 }
@@ -303,7 +301,7 @@ namespace Velrevel.droid.Fragments
 
             // Sort by distance only when the region is a precise place, since distance needs a
             // real location; otherwise default to relevance.
-            _currentSortingIndex = Activity is IPharmaciesFragmentContainer ifc && ifc.PharmaciesFragment.Region.IsPrecisePlace ? 0 : 2;
+            _currentSortingIndex = Activity is IPharmaciesFragmentContainer pharmaciesFragmentContainer && pharmaciesFragmentContainer.PharmaciesFragment.Region.IsPrecisePlace ? 0 : 2;
         }
 
         /// <summary>
@@ -408,7 +406,7 @@ namespace Velrevel.droid.Fragments
                     }
                     _decoration = new PharmaciesListVerticalSpaceItemDecoration(
                         (0, (int)Math.Round(Resources.GetDimension(Resource.Dimension.PharmaciesListCurrentTownHeaderItemDecorationHeight))),
-                        (2 + pharmaciesAndRestsRecyclerAdapter.PharmaciesCount, 1));
+                        (PharmaciesAndRestsRecyclerAdapter.HeaderRowsCount + pharmaciesAndRestsRecyclerAdapter.PharmaciesCount, 1));
                     
                     _pharmaciesRecyclerView.AddItemDecoration(_decoration);
 

@@ -36,7 +36,7 @@ namespace Velrevel.droid.Fragments
 		readonly int[] ScreenCodeSummands = { 0, 1, 1000000, -1, -1000000, 1000001, -1000001, 999999, -999999 };
 		public const float DefaultZoom = 16f;
 		public const float ChangingZoom = 14.5f;
-		private const int DeltaZoomFromUlrToGoogle = 1; // for example, from 18 in URL there should be 19 in Google Maps
+		private const int DeltaZoomFromUrlToGoogle = 1; // for example, from 18 in URL there should be 19 in Google Maps
 		private const int DeltaZoomForSmallMarkers = 2; // usefull when user zoom out
 		private int UkraineBoundsZoom = -1;
 
@@ -57,7 +57,7 @@ namespace Velrevel.droid.Fragments
 		public bool GoogleMapHasLoaded { get; private set; }
 		public Marker LocationMarker { get; private set; }
 
-		private float _lastZoom = 2f;
+		private float _lastZoom = MinZoom;
 		private long _lastCode = -1L;
 		public event EventHandler MapRendered;
 		public bool RenderedMap { get; private set; }
@@ -336,18 +336,18 @@ namespace Velrevel.droid.Fragments
 			// then, and all zooms are bucketed by the loop below.
 			for (int z = MinZoom; z <= UkraineBoundsZoom; z++) {
 				foreach (Pharmacy pharmacy in pharmacies) {
-					// A pharmacy's zoom is shifted by DeltaZoomFromUlrToGoogle. From that zoom up
+					// A pharmacy's zoom is shifted by DeltaZoomFromUrlToGoogle. From that zoom up
 					// it shows a big marker, and in the DeltaZoomForSmallMarkers levels just below
 					// it shows a small one. Example: Zoom 15 gives big from 16 and small at 14 and
 					// 15.
-					if (pharmacy.Zoom + DeltaZoomFromUlrToGoogle <= z) {
+					if (pharmacy.Zoom + DeltaZoomFromUrlToGoogle <= z) {
 						long code = GetScreenCode (z, GetScreenY (pharmacy), GetScreenX (pharmacy));
 						if (_screensBig.ContainsKey(code)) {
 							_screensBig [code].Add (pharmacy);
 						} else {
 							_screensBig.Add(code, new List<Pharmacy>{ pharmacy } );
 						}
-					} else if (pharmacy.Zoom + DeltaZoomFromUlrToGoogle - DeltaZoomForSmallMarkers <= z) {
+					} else if (pharmacy.Zoom + DeltaZoomFromUrlToGoogle - DeltaZoomForSmallMarkers <= z) {
 						long code = GetScreenCode (z, GetScreenY (pharmacy), GetScreenX (pharmacy));
 						if (_screensSmall.ContainsKey(code)) {
 							_screensSmall [code].Add (pharmacy);
@@ -360,7 +360,7 @@ namespace Velrevel.droid.Fragments
 			for (int z = UkraineBoundsZoom + 1; z <= MaxZoom; z++) {
 				foreach (Pharmacy pharmacy in pharmacies)
 				{
-					if (pharmacy.Zoom + DeltaZoomFromUlrToGoogle <= z)
+					if (pharmacy.Zoom + DeltaZoomFromUrlToGoogle <= z)
 					{
 						long code = GetScreenCode (z, GetScreenY (pharmacy.Location, z), GetScreenX (pharmacy.Location, z));
 						if (_screensBig.ContainsKey(code)) {
@@ -368,7 +368,7 @@ namespace Velrevel.droid.Fragments
 						} else {
 							_screensBig.Add(code, new List<Pharmacy>{ pharmacy } );
 						}
-					} else if (pharmacy.Zoom + DeltaZoomFromUlrToGoogle - DeltaZoomForSmallMarkers <= z) {
+					} else if (pharmacy.Zoom + DeltaZoomFromUrlToGoogle - DeltaZoomForSmallMarkers <= z) {
 						long code = GetScreenCode (z, GetScreenY (pharmacy.Location, z), GetScreenX (pharmacy.Location, z));
 						if (_screensSmall.ContainsKey(code)) {
 							_screensSmall [code].Add (pharmacy);
@@ -492,13 +492,13 @@ namespace Velrevel.droid.Fragments
 			}
 		}
 
-		private int GetScreenX (LatLng location, int z1)
+		private int GetScreenX (LatLng location, int zoom)
 		{
-			// Tile row index along latitude at zoom z1: the span of the country frame is halved
+			// Tile row index along latitude at this zoom: the span of the country frame is halved
 			// per zoom step above UkraineBoundsZoom. Example: frame height 8 degrees,
-			// UkraineBoundsZoom 4, z1 6 gives tiles of 2 degrees, so a point 5 degrees above the
+			// UkraineBoundsZoom 4, zoom 6 gives tiles of 2 degrees, so a point 5 degrees above the
 			// southwest corner lands in tile 2.
-			return (int)Math.Floor ((Convert.ToDecimal (location.Latitude) - Convert.ToDecimal (UkraineBoundsSouthwest.Latitude)) / (Convert.ToDecimal (UkraineBoundsHeight) / Convert.ToDecimal (Math.Pow (2, z1 - UkraineBoundsZoom))));
+			return (int)Math.Floor ((Convert.ToDecimal (location.Latitude) - Convert.ToDecimal (UkraineBoundsSouthwest.Latitude)) / (Convert.ToDecimal (UkraineBoundsHeight) / Convert.ToDecimal (Math.Pow (2, zoom - UkraineBoundsZoom))));
 		}
 
 		private int GetScreenX (Pharmacy pharmacy)
@@ -508,9 +508,9 @@ namespace Velrevel.droid.Fragments
 			return (int)Math.Floor ((Convert.ToDecimal (pharmacy.Location.Latitude) - Convert.ToDecimal (UkraineBoundsSouthwest.Latitude)) / Convert.ToDecimal (UkraineBoundsHeight));
 		}
 
-		private int GetScreenY (LatLng location, int z1)
+		private int GetScreenY (LatLng location, int zoom)
 		{
-			return (int)Math.Floor ((Convert.ToDecimal (location.Longitude) - Convert.ToDecimal (UkraineBoundsSouthwest.Longitude)) / (Convert.ToDecimal (UkraineBoundsWidth) / Convert.ToDecimal (Math.Pow (2, z1 - UkraineBoundsZoom))));
+			return (int)Math.Floor ((Convert.ToDecimal (location.Longitude) - Convert.ToDecimal (UkraineBoundsSouthwest.Longitude)) / (Convert.ToDecimal (UkraineBoundsWidth) / Convert.ToDecimal (Math.Pow (2, zoom - UkraineBoundsZoom))));
 		}
 
 		private int GetScreenY (Pharmacy pharmacy)
@@ -523,9 +523,9 @@ namespace Velrevel.droid.Fragments
 		/// within 0..999999 and the latitude tile must stay non-negative for the key to be unique,
 		/// which holds while points lie inside the captured frame.
 		/// </summary>
-		private long GetScreenCode (int z1, int y1, int x1)
+		private long GetScreenCode (int zoom, int screenY, int screenX)
 		{
-			return z1 * (long)1000000000000 + y1 * (long)1000000 + x1;
+			return zoom * 1000000000000 + screenY * (long)1000000 + screenX;
 		}
 
 		private void ShowUkraine () // https://www.google.com.ua/maps/place/%D0%A3%D0%BA%D1%80%D0%B0%D0%B8%D0%BD%D0%B0/@48.8999842,33.6307176,8z/data=!3m1!4b1!4m5!3m4!1s0x40d128d29eeca501:0xa95866f45e24ac66!8m2!3d48.379433!4d31.16558
@@ -595,12 +595,12 @@ namespace Velrevel.droid.Fragments
 			}
 		}
 
-		public void MoveCameraTo (LatLng mLatLng)
+		public void MoveCameraTo (LatLng latLng)
 		{
 			if (GoogleMapHasLoaded) {
 				Activity.RunOnUiThread (() => {
 					try {
-						CameraUpdate cameraUpdate = CameraUpdateFactory.NewLatLngZoom (mLatLng, DefaultZoom);
+						CameraUpdate cameraUpdate = CameraUpdateFactory.NewLatLngZoom (latLng, DefaultZoom);
 						GoogleMap.MoveCamera (cameraUpdate);
 					} catch (Exception ex) { GAService.GetGASInstance().TrackAppException("RunOnUiThread MoveCameraTo", ex); }
 				});
