@@ -35,7 +35,7 @@ namespace Velrevel.droid.Activities
 
         public bool GooglePlayServicesAreInstalled { get; private set; }
 
-        public bool RecievedLocation { get; private set; }
+        public bool ReceivedLocation { get; private set; }
 
         public static void StartActivityForMedicine(Activity activity, MedicineItem medicineItem, List<Dosage> dosages)
         {
@@ -157,7 +157,7 @@ namespace Velrevel.droid.Activities
                 region.PreciseLocation = latLng;
                 region.PreciseAddress = address;
                 PharmaciesFragment.Region = region;
-                RecievedLocation = true;
+                ReceivedLocation = true;
 
                 var edit = Application.Context.GetSharedPreferences("restoreState", FileCreationMode.Private).Edit();
                 region.Save(edit);
@@ -175,9 +175,9 @@ namespace Velrevel.droid.Activities
         /// Called by the fragments after GetRegionAsync: a location that came in starts a new
         /// search around it.
         /// </summary>
-        public void OnLocationRecieved(EventArgs e)
+        public void OnLocationReceived(EventArgs e)
         {
-            if (RecievedLocation)
+            if (ReceivedLocation)
             {
                 RunOnUiThread(async () => await SearchIfNeeded());
             }

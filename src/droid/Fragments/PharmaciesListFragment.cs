@@ -122,13 +122,13 @@ namespace Velrevel.droid.Fragments
                 {
                     // Only look up the region when no location has arrived yet and the region
                     // still equals a default-constructed Region, i.e. nothing has been chosen.
-                    if (pharmaciesActivity.RecievedLocation == false && pharmaciesActivity.PharmaciesFragment.Region.Equals(new Region()))
+                    if (pharmaciesActivity.ReceivedLocation == false && pharmaciesActivity.PharmaciesFragment.Region.Equals(new Region()))
                     {
                         GAService.GetGASInstance().TrackAppEvent(GAEventCategory.GetRegion, "List");
                         await pharmaciesActivity.GetRegionAsync();
                         // Raise the received event after the await so listeners run once the
                         // region is set.
-                        pharmaciesActivity.OnLocationRecieved(EventArgs.Empty);
+                        pharmaciesActivity.OnLocationReceived(EventArgs.Empty);
                     }
                 }
             }

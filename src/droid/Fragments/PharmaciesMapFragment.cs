@@ -191,10 +191,10 @@ namespace Velrevel.droid.Fragments
 
 				// The region is requested only if no location has arrived and the region is still
 				// the empty default.
-				if (!pharmaciesActivity.RecievedLocation && pharmaciesActivity.PharmaciesFragment.Region.Equals (new Region())) {
+				if (!pharmaciesActivity.ReceivedLocation && pharmaciesActivity.PharmaciesFragment.Region.Equals (new Region())) {
 					GAService.GetGASInstance ().TrackAppEvent (GAEventCategory.GetRegion, "Map");
 					await pharmaciesActivity.GetRegionAsync ();
-					pharmaciesActivity.OnLocationRecieved (EventArgs.Empty);
+					pharmaciesActivity.OnLocationReceived (EventArgs.Empty);
 				}
 			}
 			catch (Exception ex)
